@@ -1,15 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using GnomeShared.Utilities;
-using GnomeShared.LanguageManagement;
-using GnomeShared.Managers.Popup;
-using GnomeShared.Managers.UserOptionsPane;
-using GnomeShared.Providers;
 using System.Windows.Threading;
 using System.ComponentModel;
-using GnomeShared.Managers.Audio;
-using GnomeShared.ProviderManagement;
 namespace Framework
 {
 	// configure settings window is used to control setting for RestProviders configuration.

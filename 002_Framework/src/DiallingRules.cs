@@ -9,25 +9,6 @@ using System.Text.RegularExpressions;
 namespace Framework
 {
 
-    // used for number normalization
-    public class PatternMatchRule
-    {
-        public Regex Pattern;
-        public string SubString;
-        public int MinLength   = 0;
-        public int MaxLength   = 30;
-        public int DeleteLength = 0;
-
-        public PatternMatchRule(Regex pattern, string substring, int minlength, int maxlength, int deleteLength)
-        {
-            Pattern     = pattern;
-            SubString   = substring;
-            MinLength   = minlength;
-            MaxLength   = maxlength;
-            DeleteLength = deleteLength;
-        }
-    }
-
     /// <summary>
     /// This is the class holds dialing rules, it reads dialing pattern rules from xml.
     /// A dictionary is built based on varies protocol specified dialing rules etc.

@@ -38,7 +38,7 @@ namespace Framework
         }
     }
 
-    public class SettingsWindow : Window, IComponentConnector, IStyleConnector
+    public partial class SettingsWindow : Window, IComponentConnector, IStyleConnector
     {
         private const string LOGTAG = "SettingsWindow: ";
         private WindowInteropHelper thisHandle;
@@ -53,14 +53,6 @@ namespace Framework
         private static char[] invalidChars = Path.GetInvalidFileNameChars();
         private static string defaultLocale = "en-US";
         private static string baseDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-        internal SettingsWindow Settings;
-        internal DockPanel buttonPanel;
-        internal Button HelpButton;
-        internal Button CancelButton;
-        internal Button OKButton;
-        internal ListBox AvailableSettings;
-        internal Frame SettingFrame;
-        private bool _contentLoaded;
 
         public ISetting CurrentSelection { get; set; }
 
@@ -396,87 +388,6 @@ namespace Framework
             else if (sender is PasswordBox)
             {
                 (sender as PasswordBox).SelectAll();
-            }
-        }
-
-        [DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (!this._contentLoaded)
-            {
-                this._contentLoaded = true;
-                Uri resourceLocater = new Uri("/Framework;component/settingswindow.xaml", UriKind.Relative);
-                Application.LoadComponent(this, resourceLocater);
-            }
-        }
-
-        [DebuggerNonUserCode, EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            // Connection ids match the markup in settingswindow.xaml. Ids 2 to 5 come through
-            // IStyleConnector because they belong to templated ComboBoxes.
-            switch (connectionId)
-            {
-                case 1:
-                    this.Settings = (SettingsWindow) target;
-                    this.Settings.SourceInitialized += new EventHandler(this.Settings_SourceInitialized);
-                    this.Settings.Closing += new CancelEventHandler(this.Settings_Closing);
-                    this.Settings.Unloaded += new RoutedEventHandler(this.Settings_Unloaded);
-                    break;
-
-                case 6:
-                    this.buttonPanel = (DockPanel) target;
-                    break;
-
-                case 7:
-                    this.HelpButton = (Button) target;
-                    this.HelpButton.Click += new RoutedEventHandler(this.HelpButton_Click);
-                    break;
-
-                case 8:
-                    this.CancelButton = (Button) target;
-                    this.CancelButton.Click += new RoutedEventHandler(this.CancelButton_Click);
-                    break;
-
-                case 9:
-                    this.OKButton = (Button) target;
-                    this.OKButton.Click += new RoutedEventHandler(this.OKButton_Click);
-                    break;
-
-                case 10:
-                    this.AvailableSettings = (ListBox) target;
-                    break;
-
-                case 11:
-                    this.SettingFrame = (Frame) target;
-                    break;
-
-                default:
-                    this._contentLoaded = true;
-                    break;
-            }
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Never), DebuggerNonUserCode]
-        void IStyleConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 2:
-                    ((ComboBox) target).SelectionChanged += new SelectionChangedEventHandler(this.AvailableRecordDevicesBox_SelectionChanged);
-                    break;
-
-                case 3:
-                    ((ComboBox) target).SelectionChanged += new SelectionChangedEventHandler(this.AvailablePlayBackDevicesBox_SelectionChanged);
-                    break;
-
-                case 4:
-                    ((ComboBox) target).SelectionChanged += new SelectionChangedEventHandler(this.AvailableCameraDevicesBox_SelectionChanged);
-                    break;
-
-                case 5:
-                    ((ComboBox) target).SelectionChanged += new SelectionChangedEventHandler(this.AvailableVideoBitRates_SelectionChanged);
-                    break;
             }
         }
     }

@@ -233,7 +233,8 @@ namespace Framework {
    bool IsBrandingEnabled();
 
    /// <summary>
-   /// Writes the new debug mode, which isInDebugMode and IsOneXInDebugMode then report.
+   /// Writes the new debug mode of the add-in, which isInDebugMode then reports; IsOneXInDebugMode
+   /// keeps the state the engine last reported.
    /// </summary>
    void ChangeDebugMode(bool debugMode);
 

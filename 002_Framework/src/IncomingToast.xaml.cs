@@ -5,12 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using GnomeShared.Managers.Conversation;
-using GnomeShared.Managers.Client;
-using GnomeShared.LanguageManagement;
-using GnomeShared.Managers.WindowManagement;
-using GnomeShared.Utilities;
-using GnomeShared.ProviderManagement;
 namespace Framework
 {
 	public partial class IncomingToast : Window

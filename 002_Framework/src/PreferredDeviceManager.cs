@@ -1,4 +1,3 @@
-using Galdevia.Andover;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -4,9 +4,6 @@ using System.Collections.ObjectModel;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
-using Galdevia.OneXAgent;
-using Galdevia.OneXAgent.SparkClient;
-using OneXMessage;
 
 namespace Framework
 {

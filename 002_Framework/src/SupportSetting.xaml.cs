@@ -564,7 +564,7 @@ namespace Framework
 
                 Logger.Debug(LOGTAG + " The Last Error is " + this.emailHandler.LastError.ToString());
 
-                if (email.LastError == EmailMessage.Error.FailedLaunch)
+                if (email.LastError == 2)
                 {
                     // The failure text and colour are changed on txtbkExplain, which belongs to
                     // the UI thread, so the update is queued to the dispatcher at Send priority

@@ -361,7 +361,7 @@ namespace Framework
         {
             Logger.Debug(LOGTAG + "CheckStopCamera");
             // only stop camera if there are no other Video sessions active.
-            List<IConversation> conversations = myConversationManager.GetConversationsInACall();
+            IList<IConversation> conversations = myConversationManager.GetConversationsInACall();
             foreach (IConversation conversation in conversations)
             {
                 if (conversation.VideoControlViewModel != null)
@@ -617,7 +617,7 @@ namespace Framework
 
         private void SendVideoEventToAllVideoSessions(VideoEventArgs e)
         {
-            List<IConversation> conversations = myConversationManager.GetConversationsInACall();
+            IList<IConversation> conversations = myConversationManager.GetConversationsInACall();
             {
                 foreach (IConversation conversation in conversations)
                 {

@@ -56,6 +56,14 @@ namespace LyncAddin
 			get { return controller; }
 		}
 
+		/// <summary>
+		/// The bootstrapper of the current start; null before the first Initialize.
+		/// </summary>
+		public IBootstrapper Bootstrapper
+		{
+			get { return myBootstrapper; }
+		}
+
 		#endregion // Public properties
 
 		#region Constructor

@@ -150,7 +150,7 @@ namespace LyncAddin
 
             Logger.Debug(LOGTAG + "Incoming Conversation created " + contacts.ToString());
 
-            con.CallDirection = AddinConversation.CallingDirection.INCOMING;
+            con.CallDirection = AddinConversation.CallingDirection.IncomingCall;
         }
 
         public override IConversation createConversation(ContactDictionary contacts, String state, String destinationPhoneType)

@@ -69,6 +69,7 @@ namespace LyncAddin
             configurationDataManager.ProductName = "Galdevia Microsoft Lync Integration";
 
             communicatorManager = new LyncClientManager(this);
+            mocEventListener = new ClientEventListener(this);
             userOptionsPaneManager = new LyncUserOptionsPaneManager(this);
             settingsManager = new SettingsManager(this);
             contactManager = new LyncAddinContactManager(this);
@@ -264,6 +265,7 @@ namespace LyncAddin
             configurationDataManager.Initialize();
             WaitForClientSignedIn();
             communicatorManager.Initialize();
+            mocEventListener.Initialize();
             contactManager.Initialize();
             conversationManager.Initialize();
             settingsManager.Initialize();
@@ -345,6 +347,7 @@ namespace LyncAddin
                 Logger.Debug(LOGTAG + "CommunicatorManager.Enable() Failed");
                 return communicatorManager.IsCommunicatorSignedOut;
             }
+            mocEventListener.Enable();
 
             // Same rule as for the communicator manager: success is reported if the failure came
             // from a sign-out.
@@ -459,6 +462,7 @@ namespace LyncAddin
                     conversationManager.SetCallStatusAtShutdown();
                     conversationManager.Disable();
                     communicatorManager.Disable();
+                    mocEventListener.Disable();
                     contactManager.Disable();
                     callEventHandler.Disable();
                     communicatorManager.ReleaseCommunicatorInstance();

@@ -7,7 +7,6 @@ using Microsoft.Lync.Model.Conversation.AudioVideo;
 using System.Windows.Automation;
 using System.Windows.Threading;
 using RestProvider;
-using OneXSip;
 using ExtRequestFramework;
 
 namespace LyncAddin

@@ -15,7 +15,6 @@ namespace LyncAddin
     using System.Windows.Shapes;
     using LyncAddin;
     using System.Windows.Controls.Primitives;
-    using Framework.Swivel;
     using Microsoft.Win32;
 
     /// <summary>

@@ -18,9 +18,6 @@ namespace LyncAddin
     /// </summary>
     public partial class LyncCallControlBar : Window, ICallControlBar
     {
-        internal RowDefinition VideoControlPaneGrid;
-        internal RowDefinition VideoGrid;
-
         /// <summary>
         /// Tooltip content object whose text is built in ToString, so it reflects the model and the
         /// button's IsEnabled at the moment it is read, not when the object was created.
@@ -127,6 +124,7 @@ namespace LyncAddin
             FLASHW_ALL = 3,
             FLASHW_TIMER = 4,
             FLASHW_TIMERNOFG = 12,
+            DEFAULT = FLASHW_ALL,
         }
 
         private void HandleAddinWindowResizingVertically(Point point)

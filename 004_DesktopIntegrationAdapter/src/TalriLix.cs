@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using DesktopIntegration.Registry;
 using System.Net;
 using System.Text;
 using System.Xml;

@@ -693,7 +693,7 @@ namespace OneXSparkXMLProvider
                 {
                     Logger.UpdateLogFile(LOGTAG + "OneX Engine Login failure: Extension in use");
                     oneXServerInService = false;
-                    enableError = ProviderEnableError.LoginExtensionMismatch;
+                    enableError = ProviderEnableError.ExtensionInUse;
                     return false;
                 }
 
@@ -735,7 +735,7 @@ namespace OneXSparkXMLProvider
                 {
                     Logger.UpdateLogFile(LOGTAG + "OneX Engine Login failure: No Available Audio Devices");
                     oneXServerInService = false;
-                    enableError = ProviderEnableError.NoAudioDeviceAvailable;
+                    enableError = ProviderEnableError.NoAudioDevices;
                     myBootstrapper.ApplicationNeedStop = true;
                     myBootstrapper.OneXEnginNeedStop = true;
                     Application.Current.Dispatcher.Invoke(delegate

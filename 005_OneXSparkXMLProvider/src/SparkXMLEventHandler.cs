@@ -802,15 +802,15 @@ namespace OneXSparkXMLProvider
                                     {
                                         if (data.value.stringValue == CodecRules.codecG729PartlyDefault)
                                         {
-                                            tmpCodecRules.ChkEnableG729 = CodecRules.G729TYPE.PARTLY;
+                                            tmpCodecRules.ChkEnableG729 = CodecRules.G729TYPE.G729PartlyEnabled;
                                         }
                                         else if (data.value.stringValue == CodecRules.codecG729FullyDefault)
                                         {
-                                            tmpCodecRules.ChkEnableG729 = CodecRules.G729TYPE.FULLY;
+                                            tmpCodecRules.ChkEnableG729 = CodecRules.G729TYPE.G729FullyEnabled;
                                         }
                                         else
                                         {
-                                            tmpCodecRules.ChkEnableG729 = CodecRules.G729TYPE.OFF;
+                                            tmpCodecRules.ChkEnableG729 = CodecRules.G729TYPE.G729Disabled;
                                         }
                                     }
                                     if (data.name.Equals(settingsNameMap.ChkEnableCN))
@@ -2378,8 +2378,8 @@ namespace OneXSparkXMLProvider
 				{
 					Dictionary<AudioInterface.Type, AudioDeviceInfo> devices
 						= new Dictionary<AudioInterface.Type, AudioDeviceInfo>();
-					devices.Add(AudioInterface.Type.PLAYBACK, playback.ActiveDevice);
-					devices.Add(AudioInterface.Type.RECORDING, recording.ActiveDevice);
+					devices.Add(AudioInterface.Type.play, playback.ActiveDevice);
+					devices.Add(AudioInterface.Type.record, recording.ActiveDevice);
 					
 					if (!isAddinRestart)
 					{

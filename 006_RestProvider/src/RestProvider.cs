@@ -1822,8 +1822,8 @@ namespace RestProvider
 
             try
             {
-                // The digits go into the query string without encoding.
-                string uriSendDialpadRequest = sessionid + "/generate_dtmf?digits=" + dialpadKeys;
+                // The digits are escaped, so that "#" reaches the server instead of starting a fragment.
+                string uriSendDialpadRequest = sessionid + "/generate_dtmf?digits=" + Uri.EscapeDataString(dialpadKeys);
 
                 Logger.UpdateLogFile("DialPad DTMF Request: " + uriSendDialpadRequest);
 
@@ -2050,7 +2050,7 @@ namespace RestProvider
 
         public ProviderEnableError GetProviderEnableError()
         {
-            return Framework.ProviderEnableError.NONE;
+            return Framework.ProviderEnableError.None;
         }
 
         public void SetSettingsEventHandler(SettingsManager handler)

@@ -1,0 +1,9 @@
+namespace DesktopIntegration.Adapter
+{
+    /// <summary>
+    /// The adapter's reader of server documents and events.
+    /// </summary>
+    public class Deserilizer : OnexPServicesWrapper.Deserilizer
+    {
+    }
+}

@@ -1,0 +1,33 @@
+namespace DesktopIntegration.Adapter {
+    using System.Xml.Serialization;
+
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://www.ecma-international.org/standards/ecma-323/csta/ed4")]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="http://www.ecma-international.org/standards/ecma-323/csta/ed4", IsNullable=false)]
+    public class DirectedPickupCall {
+
+        private ConnectionID callToBePickedUpField;
+
+        private DeviceID requestingDeviceField;
+
+        public ConnectionID callToBePickedUp {
+            get {
+                return this.callToBePickedUpField;
+            }
+            set {
+                this.callToBePickedUpField = value;
+            }
+        }
+
+        public DeviceID requestingDevice {
+            get {
+                return this.requestingDeviceField;
+            }
+            set {
+                this.requestingDeviceField = value;
+            }
+        }
+    }
+}

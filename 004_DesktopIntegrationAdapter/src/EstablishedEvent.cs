@@ -1,0 +1,90 @@
+namespace DesktopIntegration.Adapter {
+    using System.Xml.Serialization;
+
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://www.ecma-international.org/standards/ecma-323/csta/ed4")]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="http://www.ecma-international.org/standards/ecma-323/csta/ed4", IsNullable=false)]
+    public class EstablishedEvent {
+
+        private ConnectionID establishedConnectionField;
+
+        private SubjectDeviceID callingDeviceField;
+
+        private SubjectDeviceID calledDeviceField;
+
+        private LocalConnectionState localConnectionInfoField;
+
+        private bool localConnectionInfoFieldSpecified;
+
+        private EventCause causeField;
+
+        private bool causeFieldSpecified;
+
+        public ConnectionID establishedConnection {
+            get {
+                return this.establishedConnectionField;
+            }
+            set {
+                this.establishedConnectionField = value;
+            }
+        }
+
+        public SubjectDeviceID callingDevice {
+            get {
+                return this.callingDeviceField;
+            }
+            set {
+                this.callingDeviceField = value;
+            }
+        }
+
+        public SubjectDeviceID calledDevice {
+            get {
+                return this.calledDeviceField;
+            }
+            set {
+                this.calledDeviceField = value;
+            }
+        }
+
+        public LocalConnectionState localConnectionInfo {
+            get {
+                return this.localConnectionInfoField;
+            }
+            set {
+                this.localConnectionInfoField = value;
+            }
+        }
+
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool localConnectionInfoSpecified {
+            get {
+                return this.localConnectionInfoFieldSpecified;
+            }
+            set {
+                this.localConnectionInfoFieldSpecified = value;
+            }
+        }
+
+        public EventCause cause {
+            get {
+                return this.causeField;
+            }
+            set {
+                this.causeField = value;
+            }
+        }
+
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool causeSpecified {
+            get {
+                return this.causeFieldSpecified;
+            }
+            set {
+                this.causeFieldSpecified = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,22 @@
+namespace DesktopIntegration.Adapter {
+    using System.Xml.Serialization;
+
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.ecma-international.org/standards/ecma-323/csta/ed4")]
+    public enum EventCause {
+
+        busy,
+
+        conference,
+
+        makeCall,
+
+        newCall,
+
+        normalClearing,
+
+        redirected,
+
+        singleStepTransfer,
+    }
+}

@@ -1,0 +1,9 @@
+namespace OnexPServicesWrapper.LoginService
+{
+    /// <summary>
+    /// The login service's reader of server documents (userLoginResponse, Error).
+    /// </summary>
+    public class Deserilizer : OnexPServicesWrapper.Deserilizer
+    {
+    }
+}

@@ -1,0 +1,33 @@
+namespace DesktopIntegration.Adapter {
+    using System.Xml.Serialization;
+
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://www.ecma-international.org/standards/ecma-323/csta/ed4")]
+    [System.Xml.Serialization.XmlRootAttribute(Namespace="http://www.ecma-international.org/standards/ecma-323/csta/ed4", IsNullable=false)]
+    public class SetDoNotDisturb {
+
+        private DeviceID deviceField;
+
+        private bool doNotDisturbOnField;
+
+        public DeviceID device {
+            get {
+                return this.deviceField;
+            }
+            set {
+                this.deviceField = value;
+            }
+        }
+
+        public bool doNotDisturbOn {
+            get {
+                return this.doNotDisturbOnField;
+            }
+            set {
+                this.doNotDisturbOnField = value;
+            }
+        }
+    }
+}

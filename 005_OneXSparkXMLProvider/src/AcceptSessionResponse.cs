@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers AcceptSessionRequest.
+    /// </summary>
+    public class AcceptSessionResponse : BaseResponse
+    {
+        public int connectionId;
+    }
+}

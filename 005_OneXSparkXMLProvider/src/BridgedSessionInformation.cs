@@ -1,0 +1,13 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// The bridged line appearance a call session belongs to
+    /// (CallSessionInformation.bridgeInformation).
+    /// </summary>
+    public class BridgedSessionInformation : XMLObject
+    {
+        public int lineAppearanceId;
+        public string lineAppearanceOwner;
+        public string lineAppearanceOwnerLabel;
+    }
+}

@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers ConferenceHoldRequest.
+    /// </summary>
+    public class ConferenceHoldResponse : BaseResponse
+    {
+        public int conferenceId;
+    }
+}

@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers ConferenceResumeRequest.
+    /// </summary>
+    public class ConferenceResumeResponse : BaseResponse
+    {
+        public int conferenceId;
+    }
+}

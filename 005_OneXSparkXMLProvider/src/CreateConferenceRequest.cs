@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Creates a conference.
+    /// </summary>
+    public class CreateConferenceRequest : BaseRequest
+    {
+    }
+}

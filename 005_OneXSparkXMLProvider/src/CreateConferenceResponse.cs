@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers CreateConferenceRequest.
+    /// </summary>
+    public class CreateConferenceResponse : BaseResponse
+    {
+        public int conferenceId;
+    }
+}

@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers DenySessionRequest.
+    /// </summary>
+    public class DenySessionResponse : BaseResponse
+    {
+        public int connectionId;
+    }
+}

@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Ends the conference conferenceId.
+    /// </summary>
+    public class EndConferenceRequest : BaseRequest
+    {
+        public int conferenceId;
+    }
+}

@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers EndSessionRequest.
+    /// </summary>
+    public class EndSessionResponse : BaseResponse
+    {
+        public int connectionId;
+    }
+}

@@ -1,0 +1,11 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// The endpoint data of GetEndpointInfoResponse.
+    /// </summary>
+    public class EndpointInfo : XMLObject
+    {
+        public bool registered;
+        public string userAccount;
+    }
+}

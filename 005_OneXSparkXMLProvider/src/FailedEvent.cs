@@ -1,0 +1,11 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// A call failed.
+    /// </summary>
+    public class FailedEvent : BaseMessage
+    {
+        public int connectionId;
+        public int statusCode;
+    }
+}

@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers GetEndpointInfoRequest.
+    /// </summary>
+    public class GetEndpointInfoResponse : BaseResponse
+    {
+        public EndpointInfo data;
+    }
+}

@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers HoldSessionRequest.
+    /// </summary>
+    public class HoldSessionResponse : BaseResponse
+    {
+        public int connectionId;
+    }
+}

@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Logs the user off.
+    /// </summary>
+    public class LogoffRequest : BaseRequest
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers LogoffRequest.
+    /// </summary>
+    public class LogoffResponse : BaseResponse
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Mutes the microphone.
+    /// </summary>
+    public class MuteMediaRequest : BaseRequest
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers MuteMediaRequest.
+    /// </summary>
+    public class MuteMediaResponse : BaseResponse
+    {
+    }
+}

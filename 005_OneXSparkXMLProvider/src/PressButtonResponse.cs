@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers PressButtonRequest.
+    /// </summary>
+    public class PressButtonResponse : BaseResponse
+    {
+    }
+}

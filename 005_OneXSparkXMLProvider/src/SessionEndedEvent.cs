@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// A call ended.
+    /// </summary>
+    public class SessionEndedEvent : BaseMessage
+    {
+        public int connectionId;
+    }
+}

@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers SessionMediaActionRequest.
+    /// </summary>
+    public class SessionMediaActionResponse : BaseResponse
+    {
+    }
+}

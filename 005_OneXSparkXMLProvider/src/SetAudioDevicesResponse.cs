@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers SetAudioDevicesRequest.
+    /// </summary>
+    public class SetAudioDevicesResponse : BaseResponse
+    {
+    }
+}

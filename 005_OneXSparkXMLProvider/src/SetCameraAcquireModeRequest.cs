@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Takes or releases the camera.
+    /// </summary>
+    public class SetCameraAcquireModeRequest : BaseRequest
+    {
+        public bool acquireCameraMode;
+    }
+}

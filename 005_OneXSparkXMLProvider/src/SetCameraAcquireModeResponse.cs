@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers SetCameraAcquireModeRequest.
+    /// </summary>
+    public class SetCameraAcquireModeResponse : BaseResponse
+    {
+    }
+}

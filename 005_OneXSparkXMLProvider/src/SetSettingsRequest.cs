@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Sets the given settings.
+    /// </summary>
+    public class SetSettingsRequest : BaseRequest
+    {
+        public Parameter[] data;
+    }
+}

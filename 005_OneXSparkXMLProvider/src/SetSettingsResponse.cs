@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers SetSettingsRequest.
+    /// </summary>
+    public class SetSettingsResponse : BaseResponse
+    {
+        public string failureInfo;
+    }
+}

@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers SetVideoWindowRequest.
+    /// </summary>
+    public class SetVideoWindowResponse : BaseResponse
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers SetVolumeRequest.
+    /// </summary>
+    public class SetVolumeResponse : BaseResponse
+    {
+    }
+}

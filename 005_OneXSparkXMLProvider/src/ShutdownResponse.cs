@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers ShutdownRequest.
+    /// </summary>
+    public class ShutdownResponse : BaseResponse
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers TransferSessionRequest.
+    /// </summary>
+    public class TransferSessionResponse : BaseResponse
+    {
+        public int connectionId;
+    }
+}

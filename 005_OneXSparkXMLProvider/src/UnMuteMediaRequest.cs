@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Unmutes the microphone.
+    /// </summary>
+    public class UnMuteMediaRequest : BaseRequest
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers UnMuteMediaRequest.
+    /// </summary>
+    public class UnMuteMediaResponse : BaseResponse
+    {
+    }
+}

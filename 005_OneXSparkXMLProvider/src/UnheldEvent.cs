@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// A held call was retrieved.
+    /// </summary>
+    public class UnheldEvent : BaseMessage
+    {
+        public int connectionId;
+    }
+}

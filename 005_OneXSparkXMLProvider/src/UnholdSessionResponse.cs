@@ -1,0 +1,10 @@
+namespace OneXSparkXMLProvider
+{
+    /// <summary>
+    /// Answers UnholdSessionRequest.
+    /// </summary>
+    public class UnholdSessionResponse : BaseResponse
+    {
+        public int connectionId;
+    }
+}

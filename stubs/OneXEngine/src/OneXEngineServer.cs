@@ -1,0 +1,494 @@
+// Stand-in for the OneX engine (onexcengine.exe), the softphone engine that 005_OneXSparkXMLProvider
+// starts and drives over SparkXML, and for the call server behind it. It listens on 127.0.0.1,
+// takes NUL-terminated XML requests (root element = message name, one child element per field)
+// and answers them as the provider's SparkXMLEventHandler expects: the handshake (register,
+// settings, audio devices, login against its user list), calls made and rung, hold, retrieve,
+// end, deny and dial pad digits. Video is reported as not licensed. It sends ASCII only.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+
+namespace OneXEngine
+{
+    public class OneXEngineServer : IDisposable
+    {
+        private class Call
+        {
+            public string RemoteAddress;
+            public string State; // ringing, talking, held
+        }
+
+        private readonly TcpListener listener;
+        private readonly object sendLock = new object();
+        private readonly Dictionary<string, XElement> settings = new Dictionary<string, XElement>();
+        private readonly Dictionary<int, Call> calls = new Dictionary<int, Call>();
+        private readonly StringBuilder receivedDigits = new StringBuilder();
+        private Socket client;
+        private int clientId;
+        private int nextClientId;
+        private int nextConnectionId = 100;
+        private bool registered;
+        private volatile bool stopped;
+
+        public OneXEngineServer(int port)
+        {
+            listener = new TcpListener(IPAddress.Loopback, port);
+            Users = new Dictionary<string, string>();
+            SetSetting("SipUserAccount", string.Empty);
+            SetSetting("SipUserPassword", string.Empty);
+            SetSetting("SipProxyServerList", string.Empty);
+            // No video licence here: video stays off and VideoLicensed says so.
+            SetSetting("VideoLicensed", "0");
+            SetSetting("EnableVideo", "0");
+            SetSetting("UserEnableVideo", "0");
+            SetSetting("EnableH263", "1");
+            SetSetting("EnableH2631998", "1");
+            SetSetting("EnableH264", "1");
+            SetSetting("UserSessionMaxBitRate", "768");
+        }
+
+        /// <summary>The call server's users: extension to password.</summary>
+        public Dictionary<string, string> Users { get; private set; }
+
+        /// <summary>The dial pad digits received on calls, in order.</summary>
+        public string ReceivedDigits
+        {
+            get { lock (receivedDigits) { return receivedDigits.ToString(); } }
+        }
+
+        /// <summary>Raised after a ShutdownRequest has been answered.</summary>
+        public event EventHandler ShutdownRequested;
+
+        /// <summary>Raised when a setting changes through SetSettingsRequest.</summary>
+        public event EventHandler SettingsChanged;
+
+        public void SetSetting(string name, string value)
+        {
+            lock (settings)
+            {
+                settings[name] = new XElement("value", new XElement("stringValue", value));
+            }
+        }
+
+        public string GetSetting(string name)
+        {
+            lock (settings)
+            {
+                XElement value;
+                return settings.TryGetValue(name, out value) ? value.Elements().Select(e => e.Value).FirstOrDefault() : null;
+            }
+        }
+
+        public IDictionary<string, string> GetSettings()
+        {
+            lock (settings)
+            {
+                return settings.Keys.ToDictionary(name => name, name => settings[name].Elements().Select(e => e.Value).FirstOrDefault());
+            }
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            new Thread(AcceptLoop) { IsBackground = true, Name = "OneXEngine accept" }.Start();
+        }
+
+        public void Stop()
+        {
+            stopped = true;
+            listener.Stop();
+            Socket current = client;
+            if (current != null)
+            {
+                current.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+
+        /// <summary>
+        /// Rings the logged-in user with a call from remoteAddress; returns its connection id.
+        /// </summary>
+        public int RingUser(string remoteAddress, string remoteUserName)
+        {
+            int connectionId;
+            lock (calls)
+            {
+                connectionId = nextConnectionId++;
+                calls[connectionId] = new Call { RemoteAddress = remoteAddress, State = "ringing" };
+            }
+            Send(new XElement("IncomingSessionEvent",
+                new XElement("connectionId", connectionId),
+                new XElement("remoteAddress", remoteAddress),
+                new XElement("remoteUserName", remoteUserName)));
+            return connectionId;
+        }
+
+        private void AcceptLoop()
+        {
+            while (!stopped)
+            {
+                Socket accepted;
+                try
+                {
+                    accepted = listener.AcceptSocket();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                // One add-in at a time: a new connection replaces the old one.
+                Socket old = client;
+                client = accepted;
+                clientId = 0;
+                if (old != null)
+                {
+                    old.Close();
+                }
+                new Thread(() => ReadLoop(accepted)) { IsBackground = true, Name = "OneXEngine read" }.Start();
+            }
+        }
+
+        private void ReadLoop(Socket socket)
+        {
+            List<byte> pending = new List<byte>();
+            byte[] buffer = new byte[4096];
+            try
+            {
+                int count;
+                while ((count = socket.Receive(buffer)) > 0)
+                {
+                    for (int i = 0; i < count; i++)
+                    {
+                        if (buffer[i] != 0)
+                        {
+                            pending.Add(buffer[i]);
+                            continue;
+                        }
+                        string xml = Encoding.UTF8.GetString(pending.ToArray()).Trim();
+                        pending.Clear();
+                        if (xml.Length > 0)
+                        {
+                            Handle(XElement.Parse(xml));
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                if (!stopped)
+                {
+                    Console.Error.WriteLine("OneXEngine: connection ended: " + ex.Message);
+                }
+            }
+            if (client == socket)
+            {
+                registered = false;
+            }
+            socket.Close();
+        }
+
+        private void Handle(XElement request)
+        {
+            string name = request.Name.LocalName;
+            string responseName = name.EndsWith("Request") ? name.Substring(0, name.Length - "Request".Length) + "Response" : null;
+            if (responseName == null)
+            {
+                return;
+            }
+            int requestId = IntOf(request, "requestId");
+
+            if (name == "RegisterApplicationRequest")
+            {
+                clientId = Interlocked.Increment(ref nextClientId);
+                Send(Response(responseName, requestId, 0, null, new XElement("clientId", clientId)));
+                return;
+            }
+            if (clientId == 0 || IntOf(request, "clientId") != clientId)
+            {
+                Send(Response(responseName, requestId, 1, "unknown client"));
+                return;
+            }
+
+            switch (name)
+            {
+                case "GetSettingsRequest":
+                    GetSettings(request, requestId);
+                    break;
+                case "SetSettingsRequest":
+                    SetSettings(request, requestId);
+                    break;
+                case "GetAudioDevicesRequest":
+                    Send(Response(responseName, requestId, 0, null,
+                        Device("playbackList", "playback", "Speakers"),
+                        Device("microphoneList", "microphone", "Microphone"),
+                        new XElement("enableRingerDevice", "false"),
+                        new XElement("enableRingViaSecondDevice", "false")));
+                    break;
+                case "LoginRequest":
+                    Login(request, requestId);
+                    break;
+                case "LogoffRequest":
+                    registered = false;
+                    Send(Response(responseName, requestId, 0, null));
+                    Send(new XElement("LoginStatusEvent", new XElement("registered", "false"), new XElement("statusCode", 0)));
+                    break;
+                case "ShutdownRequest":
+                    registered = false;
+                    Send(Response(responseName, requestId, 0, null));
+                    if (ShutdownRequested != null)
+                    {
+                        ShutdownRequested(this, EventArgs.Empty);
+                    }
+                    break;
+                case "GetEndpointInfoRequest":
+                    Send(Response(responseName, requestId, 0, null,
+                        new XElement("data", new XElement("registered", registered ? "true" : "false"))));
+                    break;
+                case "CreateSessionRequest":
+                    MakeCall(request, requestId);
+                    break;
+                case "PressButtonRequest":
+                    PressButton(request, requestId);
+                    break;
+                case "AcceptSessionRequest":
+                case "HoldSessionRequest":
+                case "UnholdSessionRequest":
+                case "EndSessionRequest":
+                case "DenySessionRequest":
+                    CallAction(name, responseName, request, requestId);
+                    break;
+                default:
+                    Send(Response(responseName, requestId, 0, null));
+                    break;
+            }
+        }
+
+        private void GetSettings(XElement request, int requestId)
+        {
+            List<string> names = request.Elements("name").Select(e => e.Value).ToList();
+            List<XElement> data = new List<XElement>();
+            lock (settings)
+            {
+                foreach (KeyValuePair<string, XElement> setting in settings)
+                {
+                    if (names.Count == 0 || names.Contains(setting.Key))
+                    {
+                        data.Add(new XElement("data", new XElement("name", setting.Key), new XElement(setting.Value)));
+                    }
+                }
+            }
+            Send(Response("GetSettingsResponse", requestId, 0, null, data.ToArray()));
+        }
+
+        private void SetSettings(XElement request, int requestId)
+        {
+            lock (settings)
+            {
+                foreach (XElement data in request.Elements("data"))
+                {
+                    XElement value = data.Element("value") ?? new XElement("value");
+                    settings[(string)data.Element("name")] = new XElement(value);
+                }
+            }
+            Send(Response("SetSettingsResponse", requestId, 0, null));
+            if (SettingsChanged != null)
+            {
+                SettingsChanged(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// 0 when the extension is a user of the call server and the password is its own, else 39.
+        /// </summary>
+        private void Login(XElement request, int requestId)
+        {
+            string account = (string)request.Element("userAccount") ?? string.Empty;
+            string password = (string)request.Element("password") ?? string.Empty;
+            string expected;
+            if (!Users.TryGetValue(account, out expected) || expected != password)
+            {
+                Send(Response("LoginResponse", requestId, 39, "invalid credentials"));
+                return;
+            }
+            registered = true;
+            Send(Response("LoginResponse", requestId, 0, null));
+            Send(new XElement("LoginStatusEvent", new XElement("registered", "true"), new XElement("statusCode", 0)));
+        }
+
+        /// <summary>
+        /// The far end answers at once: created, then established.
+        /// </summary>
+        private void MakeCall(XElement request, int requestId)
+        {
+            string remoteAddress = (string)request.Element("remoteAddress");
+            if (!registered || string.IsNullOrEmpty(remoteAddress))
+            {
+                Send(Response("CreateSessionResponse", requestId, 1, registered ? "no number" : "not logged in"));
+                return;
+            }
+            int connectionId;
+            lock (calls)
+            {
+                connectionId = nextConnectionId++;
+                calls[connectionId] = new Call { RemoteAddress = remoteAddress, State = "talking" };
+            }
+            Send(Response("CreateSessionResponse", requestId, 0, null,
+                new XElement("connectionId", connectionId), new XElement("remoteAddress", remoteAddress)));
+            Send(new XElement("SessionCreatedEvent", new XElement("connectionId", connectionId), new XElement("remoteAddress", remoteAddress)));
+            Send(new XElement("EstablishedEvent", new XElement("connectionId", connectionId)));
+        }
+
+        private void PressButton(XElement request, int requestId)
+        {
+            bool talking;
+            lock (calls)
+            {
+                talking = calls.Values.Any(call => call.State == "talking");
+            }
+            if (!talking)
+            {
+                Send(Response("PressButtonResponse", requestId, 1, "no active call"));
+                return;
+            }
+            lock (receivedDigits)
+            {
+                receivedDigits.Append((string)request.Element("digits"));
+            }
+            Send(Response("PressButtonResponse", requestId, 0, null));
+        }
+
+        private void CallAction(string name, string responseName, XElement request, int requestId)
+        {
+            int connectionId = IntOf(request, "connectionId");
+            Call call;
+            lock (calls)
+            {
+                calls.TryGetValue(connectionId, out call);
+            }
+            XElement id = new XElement("connectionId", connectionId);
+            string needed = name == "AcceptSessionRequest" || name == "DenySessionRequest" ? "ringing"
+                : name == "HoldSessionRequest" ? "talking"
+                : name == "UnholdSessionRequest" ? "held" : null;
+            if (call == null || (needed != null && call.State != needed))
+            {
+                Send(Response(responseName, requestId, 1, "call not found", id));
+                return;
+            }
+            Send(Response(responseName, requestId, 0, null, id));
+            switch (name)
+            {
+                case "AcceptSessionRequest":
+                    call.State = "talking";
+                    Send(new XElement("EstablishedEvent", new XElement(id)));
+                    break;
+                case "HoldSessionRequest":
+                    call.State = "held";
+                    Send(new XElement("HeldEvent", new XElement(id)));
+                    break;
+                case "UnholdSessionRequest":
+                    call.State = "talking";
+                    Send(new XElement("UnheldEvent", new XElement(id)));
+                    Send(new XElement("EstablishedEvent", new XElement(id)));
+                    break;
+                case "DenySessionRequest":
+                    int denialCode = IntOf(request, "denialCode");
+                    Send(new XElement("SessionDeniedEvent", new XElement(id), new XElement("denialCode", denialCode)));
+                    // Code 0 only ignores the call here: it goes on ringing elsewhere.
+                    if (denialCode != 0)
+                    {
+                        EndCall(connectionId);
+                    }
+                    break;
+                case "EndSessionRequest":
+                    EndCall(connectionId);
+                    break;
+            }
+        }
+
+        private void EndCall(int connectionId)
+        {
+            lock (calls)
+            {
+                calls.Remove(connectionId);
+            }
+            Send(new XElement("SessionEndedEvent", new XElement("connectionId", connectionId)));
+        }
+
+        private static XElement Response(string name, int requestId, int statusCode, string reason, params XElement[] fields)
+        {
+            XElement response = new XElement(name, new XElement("requestId", requestId), new XElement("statusCode", statusCode));
+            if (reason != null)
+            {
+                response.Add(new XElement("reason", reason));
+            }
+            response.Add(fields);
+            return response;
+        }
+
+        private static XElement Device(string listName, string type, string name)
+        {
+            return new XElement(listName,
+                new XElement("type", type),
+                new XElement("guid", "{" + type + "-0}"),
+                new XElement("name", name),
+                new XElement("state", "active"),
+                new XElement("preferred", "true"),
+                new XElement("volume", 75),
+                new XElement("available", "true"));
+        }
+
+        private static int IntOf(XElement message, string name)
+        {
+            int value;
+            return Int32.TryParse((string)message.Element(name), out value) ? value : -1;
+        }
+
+        /// <summary>
+        /// Sends one message and its NUL. Characters outside ASCII go as character references,
+        /// since the add-in decodes each chunk it receives on its own.
+        /// </summary>
+        private void Send(XElement message)
+        {
+            StringBuilder text = new StringBuilder();
+            string xml = message.ToString(SaveOptions.DisableFormatting);
+            for (int i = 0; i < xml.Length; i++)
+            {
+                if (xml[i] < 128)
+                {
+                    text.Append(xml[i]);
+                }
+                else
+                {
+                    int codePoint = char.IsSurrogatePair(xml, i) ? char.ConvertToUtf32(xml[i], xml[++i]) : xml[i];
+                    text.Append("&#").Append(codePoint).Append(';');
+                }
+            }
+            text.Append('\0');
+            byte[] bytes = Encoding.ASCII.GetBytes(text.ToString());
+            lock (sendLock)
+            {
+                Socket current = client;
+                if (current != null)
+                {
+                    try
+                    {
+                        current.Send(bytes);
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.Error.WriteLine("OneXEngine: send failed: " + ex.Message);
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using Framework;
+using Xunit;
+
+namespace LyncAddin.Tests
+{
+    /// <summary>
+    /// Dialling: a number the user types goes through TelString and the dialling rules to the form
+    /// that is dialled, and incoming numbers are normalized to E.164.
+    /// </summary>
+    public class DiallingTests
+    {
+        private static DiallingRules NorthAmericanRules()
+        {
+            DiallingRules rules = new DiallingRules(new List<PatternMatchRule>(), new List<PatternMatchRule>());
+            rules.OutsideLinePrefix = "9";
+            rules.CountryCode = "1";
+            rules.AreaCode = "613";
+            rules.LongDistancePrefix = "1";
+            rules.InternationalPrefix = "011";
+            rules.ExtensionLengths = "4";
+            rules.NationalLengths = "10";
+            return rules;
+        }
+
+        [Fact]
+        public void NumberIsNormalizedForDialing()
+        {
+            DiallingRules rules = NorthAmericanRules();
+            Assert.Equal("+16135551234", rules.NormalizeUri("6135551234", true));
+            Assert.Equal("+442071234567", rules.NormalizeUri("011442071234567", true));
+            Assert.Equal("1234", rules.NormalizeToDialable("1234"));
+
+            // A number in the user's own area is dialled locally, others with the long distance prefix.
+            Assert.Equal("95551234", rules.NormalizeToDialable("+16135551234"));
+            Assert.Equal("914165551234", rules.NormalizeToDialable("+14165551234"));
+            Assert.Equal("9011442071234567", rules.NormalizeToDialable("+442071234567"));
+            Assert.Equal(new TelString("+1 613 555 1234"), new TelString("+16135551234"));
+        }
+
+        [Fact]
+        public void PatternRuleAppliesOnlyWhenItMatches()
+        {
+            List<PatternMatchRule> outgoing = new List<PatternMatchRule>
+            {
+                new PatternMatchRule(new Regex("^\\+1613"), "9", 12, 12, 5),
+            };
+            DiallingRules rules = new DiallingRules(outgoing, new List<PatternMatchRule>());
+            Assert.Equal("95551234", rules.NormalizeToDialable("+16135551234"));
+            // No rule matches: the built-in rules take over.
+            Assert.Equal("+442071234567", rules.NormalizeUri("+442071234567", true));
+            Assert.Equal(string.Empty, rules.NormalizeOutgoingUsingPatternMatch("+442071234567"));
+        }
+
+        [Fact]
+        public void EmptyNumberStaysEmpty()
+        {
+            DiallingRules rules = NorthAmericanRules();
+            Assert.Equal(string.Empty, rules.NormalizeToDialable(string.Empty));
+            Assert.True(AddinURI.IsNullOrEmpty(AddinURI.Create(string.Empty)));
+        }
+    }
+}
