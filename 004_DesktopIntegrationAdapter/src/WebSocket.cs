@@ -45,10 +45,14 @@ namespace DesktopIntegration.Adapter
                     throw new WebSocketServiceException("Timed out connecting to " + uri, WebSocketServiceExceptionType.ConnectionFailed);
                 }
             }
-            catch (AggregateException ex)
+            catch (WebSocketServiceException)
+            {
+                throw;
+            }
+            catch (Exception ex)
             {
                 newSocket.Dispose();
-                throw new WebSocketServiceException("Could not connect to " + uri, ex.InnerException, WebSocketServiceExceptionType.ConnectionFailed);
+                throw new WebSocketServiceException("Could not connect to " + uri, ex is AggregateException ? ex.InnerException : ex, WebSocketServiceExceptionType.ConnectionFailed);
             }
             socket = newSocket;
             closed = false;

@@ -443,13 +443,13 @@ namespace OneXSparkXMLProvider
                 lock (sendLock)
                 {
                     lastRequestId = request.requestId;
+                    Logger.UpdateLogFile(LOGTAG + "SENDING: " + request.GetType().Name + " requestId=" + request.requestId);
                     if (!commManager.SendMessage(Encoding.UTF8.GetBytes(request.ToString())))
                     {
                         Logger.UpdateLogFile(LOGTAG + "Not connected, " + request.GetType().Name + " not sent");
                         return false;
                     }
                 }
-                Logger.UpdateLogFile(LOGTAG + "SENT: " + request.GetType().Name + " requestId=" + request.requestId);
                 return true;
             }
             catch (OutOfMemoryException)

@@ -8,9 +8,9 @@ namespace Microsoft.Lync.Model
 {
     public enum ClientState
     {
-        Invalid = -1,
-        SignedOut = 2,
-        SignedIn = 4
+        Invalid,
+        SignedOut,
+        SignedIn
     }
 
     public class ClientStateChangedEventArgs : EventArgs
@@ -38,7 +38,7 @@ namespace Microsoft.Lync.Model
         private LyncClient()
         {
             ContactManager = new ContactManager(this);
-            ConversationManager = new Conversation.ConversationManager(this);
+            ConversationManager = new Conversation.ConversationManager();
             string domain = String.IsNullOrEmpty(Environment.UserDomainName) ? Environment.MachineName : Environment.UserDomainName;
             Self = new Self(ContactManager.GetContactByUri(("sip:" + Environment.UserName + "@" + domain).ToLowerInvariant()));
             State = ClientState.SignedIn;

@@ -173,6 +173,7 @@ namespace LyncAddin.Tests
             handler.Setup(m => m.HandleCallEvent(It.IsAny<AbstractEventArgs>()))
                 .Callback((AbstractEventArgs e) => { lock (events) { if (e is CallEventArgs) events.Add((CallEventArgs)e); } });
             provider.SetCallEventHandler(handler.Object);
+            provider.SetAudioEventHandler(new Mock<IAudioManager>().Object);
             return provider;
         }
 

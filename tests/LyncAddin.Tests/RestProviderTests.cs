@@ -8,6 +8,10 @@ using Moq;
 using RestServer;
 using Xunit;
 
+// Tel.MyNumber, the registry and the providers' in-service flags are process-wide: test classes
+// that set them must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace LyncAddin.Tests
 {
     /// <summary>

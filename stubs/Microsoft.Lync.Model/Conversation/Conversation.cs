@@ -48,7 +48,7 @@ namespace Microsoft.Lync.Model.Conversation
             {
                 lock (participants)
                 {
-                    return participants.AsReadOnly();
+                    return new List<Participant>(participants).AsReadOnly();
                 }
             }
         }

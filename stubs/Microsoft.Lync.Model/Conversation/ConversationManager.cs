@@ -17,12 +17,10 @@ namespace Microsoft.Lync.Model.Conversation
 
     public class ConversationManager
     {
-        private readonly LyncClient client;
         private readonly List<Conversation> conversations = new List<Conversation>();
 
-        internal ConversationManager(LyncClient client)
+        internal ConversationManager()
         {
-            this.client = client;
         }
 
         public IList<Conversation> Conversations
@@ -31,7 +29,7 @@ namespace Microsoft.Lync.Model.Conversation
             {
                 lock (conversations)
                 {
-                    return conversations.AsReadOnly();
+                    return new List<Conversation>(conversations).AsReadOnly();
                 }
             }
         }
@@ -39,10 +37,9 @@ namespace Microsoft.Lync.Model.Conversation
         public event EventHandler<ConversationManagerEventArgs> ConversationAdded;
         public event EventHandler<ConversationManagerEventArgs> ConversationRemoved;
 
-        /// <summary>A new conversation with the signed-in user as its first participant.</summary>
-        internal Conversation AddConversation()
+        /// <summary>Lists a new conversation and tells the subscribers.</summary>
+        internal void AddConversation(Conversation conversation)
         {
-            Conversation conversation = new Conversation(client.Self.Contact);
             lock (conversations)
             {
                 conversations.Add(conversation);
@@ -52,7 +49,6 @@ namespace Microsoft.Lync.Model.Conversation
             {
                 handler(this, new ConversationManagerEventArgs(conversation));
             }
-            return conversation;
         }
 
         internal void RemoveConversation(Conversation conversation)

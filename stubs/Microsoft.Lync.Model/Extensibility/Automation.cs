@@ -60,7 +60,12 @@ namespace Microsoft.Lync.Model.Extensibility
             }
             List<Contact> contacts = uris.Select(u => client.ContactManager.GetContactByUri(u)).ToList();
 
-            Conversation.Conversation conversation = client.ConversationManager.AddConversation();
+            // The conversation is complete, with its window, when the client tells of it.
+            Conversation.Conversation conversation = new Conversation.Conversation(client.Self.Contact);
+            foreach (Contact contact in contacts)
+            {
+                conversation.AddParticipant(contact);
+            }
             ConversationWindow window;
             lock (windows)
             {
@@ -68,10 +73,7 @@ namespace Microsoft.Lync.Model.Extensibility
                 window = new ConversationWindow(this, conversation, new IntPtr(lastHandle));
                 windows.Add(window);
             }
-            foreach (Contact contact in contacts)
-            {
-                conversation.AddParticipant(contact);
-            }
+            client.ConversationManager.AddConversation(conversation);
             return window;
         }
 
