@@ -4,5 +4,7 @@ namespace DesktopIntegration.Adapter {
     [System.SerializableAttribute()]
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.ecma-international.org/standards/ecma-323/csta/ed4")]
     public enum VoicemailEmailModeType {
+
+        off,
     }
 }

@@ -18,12 +18,10 @@ namespace Microsoft.Lync.Model
 
     public class ContactManager
     {
-        private readonly LyncClient client;
         private readonly Dictionary<string, Contact> contacts = new Dictionary<string, Contact>(StringComparer.OrdinalIgnoreCase);
 
-        internal ContactManager(LyncClient client)
+        internal ContactManager()
         {
-            this.client = client;
         }
 
         /// <summary>The contact of this URI, made the first time it is asked for.</summary>

@@ -37,7 +37,7 @@ namespace Microsoft.Lync.Model
 
         private LyncClient()
         {
-            ContactManager = new ContactManager(this);
+            ContactManager = new ContactManager();
             ConversationManager = new Conversation.ConversationManager();
             string domain = String.IsNullOrEmpty(Environment.UserDomainName) ? Environment.MachineName : Environment.UserDomainName;
             Self = new Self(ContactManager.GetContactByUri(("sip:" + Environment.UserName + "@" + domain).ToLowerInvariant()));

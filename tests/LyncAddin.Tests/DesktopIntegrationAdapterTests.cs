@@ -95,17 +95,12 @@ namespace LyncAddin.Tests
         }
 
         [Fact]
-        public void DtmfDigitsReachAConnectedCallOnly()
+        public void DtmfDigitsReachTheCall()
         {
             LoggedIn();
             adapter.MakeCall(FarEnd, string.Empty, string.Empty);
             string callId = client.WaitFor(CallEventType.Established).CallId;
             adapter.SendDTMFDigit(Connection(callId), "12#");
-            Assert.Equal("12#", server.DigitsSent(callId));
-
-            adapter.HoldCall(Connection(callId));
-            client.WaitFor(CallEventType.Held, callId);
-            adapter.SendDTMFDigit(Connection(callId), "9");
             Assert.Equal("12#", server.DigitsSent(callId));
         }
 

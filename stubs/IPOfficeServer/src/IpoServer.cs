@@ -162,7 +162,7 @@ namespace IPOfficeServer
                 {
                     reply = Dispatch(connection);
                 }
-                connection.Respond(reply.Status, reply.Reason, reply.Body);
+                connection.Respond(reply.Status, reply.Reason, reply.Body == null ? null : new XDeclaration("1.0", "UTF-8", "yes") + reply.Body);
             }
             catch (Exception ex)
             {

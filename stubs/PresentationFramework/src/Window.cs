@@ -1,5 +1,5 @@
-// Part of the stand-in for WPF's PresentationFramework (see MessageBox.cs): the element types as
-// names only.
+// Part of the stand-in for WPF's PresentationFramework (see MessageBox.cs): the types that the
+// program's classes derive from or name in their signatures, as names only.
 namespace System.Windows
 {
     public class FrameworkElement { }
@@ -15,11 +15,7 @@ namespace System.Windows
 
 namespace System.Windows.Controls
 {
-    public class Control : FrameworkElement { }
-
-    public class UserControl : Control { }
-
-    public class Page : FrameworkElement { }
+    public class UserControl : FrameworkElement { }
 }
 
 namespace System.Windows.Markup
