@@ -16,7 +16,7 @@ namespace IPORestProvider
     {
         private const string LOGTAG = "IPORestProvider: ";
         private const string ApplicationId = "GaldeviaIPOLyncAddinPHX";
-        private static object updateLock = new object();
+        private readonly object updateLock = new object();
 
         private TalriLix adapter;
         private ClientConfig config;
@@ -584,6 +584,7 @@ namespace IPORestProvider
         {
             if (calling == null) { calling = Tel.UNKNOWNNUMBERTEL; }
             if (called == null) { called = Tel.UNKNOWNNUMBERTEL; }
+            if (reason == null) { reason = ConversationStateReasonText.GetReasonText(string.Empty); }
             this.callEventHandler.HandleCallEvent(new CallEventArgs(calling, calling.FriendlyName, called, "tel:" + called.DiallableNumber, sessionid, state, reason));
         }
 
@@ -599,7 +600,10 @@ namespace IPORestProvider
                 {
                     madeCall = null;
                 }
-                HandleCleanUpCallEvent(calling, called, string.Empty, "failed", ConversationStateReasonText.GetReasonText("String_MakeCallFailed"));
+                if (inService)
+                {
+                    HandleCleanUpCallEvent(calling, called, string.Empty, "failed", ConversationStateReasonText.GetReasonText("String_MakeCallFailed"));
+                }
             }
         }
 
@@ -610,7 +614,7 @@ namespace IPORestProvider
 
         public void EndCall(string sessionid)
         {
-            if (!Send("EndCall", sessionid, () => adapter.ClearCall(Connection(sessionid)), "String_EndCallFailed"))
+            if (!Send("EndCall", sessionid, () => adapter.ClearCall(Connection(sessionid)), "String_EndCallFailed") && inService)
             {
                 HandleCleanUpCallEvent(null, null, sessionid, "failed", ConversationStateReasonText.GetReasonText("String_EndCallFailed"));
             }
@@ -642,7 +646,7 @@ namespace IPORestProvider
         {
             string held = LatestState(fromSessionid) == "held" ? fromSessionid : toSessionid;
             string active = held == fromSessionid ? toSessionid : fromSessionid;
-            if (!Send("TransferCall", fromSessionid + " to " + toSessionid, () => adapter.CompleteTransfer(Connection(active), Connection(held)), "String_TransferCallFailed"))
+            if (!Send("TransferCall", fromSessionid + " to " + toSessionid, () => adapter.CompleteTransfer(Connection(active), Connection(held)), "String_TransferCallFailed") && inService)
             {
                 HandleCleanUpCallEvent(null, null, fromSessionid, "connected", null);
             }

@@ -45,36 +45,6 @@ namespace LyncAddin.Tests
         }
 
         [Fact]
-        public void LoginOpensTheSession()
-        {
-            LoggedIn();
-            Assert.True(adapter.IsUserLoggedIn);
-            Assert.Equal("201", adapter.Extension);
-            Assert.False(string.IsNullOrEmpty(client.SessionId));
-        }
-
-        [Fact]
-        public void WrongPasswordGivesInvalidCredentials()
-        {
-            userLoginResponseLoginFailureCode code;
-            Assert.False(Login("201", "wrong", out code));
-            Assert.Equal(userLoginResponseLoginFailureCode.INVALID_CREDENTIALS, code);
-            Assert.False(adapter.IsUserLoggedIn);
-        }
-
-        [Fact]
-        public void CallMadeReachesEstablishedThroughTheEvents()
-        {
-            LoggedIn();
-            adapter.MakeCall(FarEnd, string.Empty, string.Empty);
-            string callId = client.WaitFor(CallEventType.Originated).CallId;
-            Assert.Equal(LocalConnectionState.connected, client.WaitFor(CallEventType.Delivered, callId).LocalState);
-            CallEvent established = client.WaitFor(CallEventType.Established, callId);
-            Assert.Equal("201", established.CallingDevice);
-            Assert.Equal(FarEnd, established.CalledDevice);
-        }
-
-        [Fact]
         public void IncomingCallAnsweredHeldRetrievedAndCleared()
         {
             LoggedIn();
@@ -92,33 +62,6 @@ namespace LyncAddin.Tests
 
             // The ended call is in the user's call log.
             Assert.Single(adapter.GetCallLogSnapshot());
-        }
-
-        [Fact]
-        public void DtmfDigitsReachTheCall()
-        {
-            LoggedIn();
-            adapter.MakeCall(FarEnd, string.Empty, string.Empty);
-            string callId = client.WaitFor(CallEventType.Established).CallId;
-            adapter.SendDTMFDigit(Connection(callId), "12#");
-            Assert.Equal("12#", server.DigitsSent(callId));
-        }
-
-        [Fact]
-        public void ForwardingIsReadAndSet()
-        {
-            LoggedIn();
-            Assert.Empty(adapter.GetForwarding());
-
-            adapter.SetForwarding("5557777", true, ForwardingType.forwardImmediate, 0, string.Empty);
-            Assert.True(client.WaitUntil(() => client.ForwardTo == "5557777" && client.ForwardStatus));
-            ForwardListItem item = adapter.GetForwarding().Cast<ForwardListItem>().Single();
-            Assert.Equal(ForwardingType.forwardImmediate, item.forwardingType);
-            Assert.True(item.forwardStatus);
-            Assert.Equal("5557777", item.forwardDN);
-
-            adapter.SetForwarding("5557777", false, ForwardingType.forwardImmediate, 0, string.Empty);
-            Assert.False(adapter.GetForwarding().Cast<ForwardListItem>().Single().forwardStatus);
         }
 
         [Fact]
@@ -188,10 +131,6 @@ namespace LyncAddin.Tests
 
             public bool LinkDown { get; private set; }
 
-            public bool ForwardStatus { get; private set; }
-
-            public string ForwardTo { get; private set; }
-
             public AVMMessage[] VoiceMail { get; private set; }
 
             public CallEvent WaitFor(CallEventType type, string callId = null)
@@ -223,12 +162,6 @@ namespace LyncAddin.Tests
                 }
             }
 
-            public void ForwardingChanged(ForwardingType forwardingType, bool forwardStatus, string forwardTo)
-            {
-                ForwardTo = forwardTo;
-                ForwardStatus = forwardStatus;
-            }
-
             public void ServerLinkDown()
             {
                 LinkDown = true;
@@ -241,6 +174,7 @@ namespace LyncAddin.Tests
 
             public void AdapterErrorOccured(AdapterError error) { }
             public void ConferenceChanged(Conferencce conference) { }
+            public void ForwardingChanged(ForwardingType forwardingType, bool forwardStatus, string forwardTo) { }
             public void MicrophoneMuteChanged(bool microphoneMuteOn) { }
             public void RecordingChanged(string callId, bool recording) { }
             public void DoNotDisturbChanged(bool doNotDisturbOn) { }

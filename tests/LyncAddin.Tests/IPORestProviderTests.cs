@@ -24,6 +24,7 @@ namespace LyncAddin.Tests
         private readonly IpoServer server = new IpoServer(Port);
         private readonly List<CallEventArgs> events = new List<CallEventArgs>();
         private readonly Mock<ICallForwardingManager> forwarding = new Mock<ICallForwardingManager>();
+        private readonly Mock<IConversationManager> conversations = new Mock<IConversationManager>();
         private IProvider provider;
 
         public IPORestProviderTests()
@@ -84,8 +85,17 @@ namespace LyncAddin.Tests
         public void CallMadeIsConnectedAndEnded()
         {
             Enabled();
-            provider.MakeCall(Tel.MyNumber, new TelURI("tel:" + FarEnd));
+            // The conversation making the call takes the call id the server names it with.
+            Tel farEnd = new TelURI("tel:" + FarEnd);
+            Mock<IConversation> making = new Mock<IConversation>();
+            making.SetupProperty(c => c.SessionID);
+            making.Setup(c => c.State).Returns("makingcall");
+            making.Setup(c => c.Called).Returns(farEnd);
+            conversations.Setup(m => m.ActiveConversation).Returns(making.Object);
+
+            provider.MakeCall(Tel.MyNumber, farEnd);
             string session = WaitForState("connecting").SessionID;
+            Assert.Equal(session, making.Object.SessionID);
             CallEventArgs connected = WaitForState("connected", session);
             Assert.Equal(FarEnd, connected.Called.DiallableNumber);
 
@@ -116,6 +126,22 @@ namespace LyncAddin.Tests
 
             provider.RetrieveCall(session);
             WaitForState("connected", session, events.Count);
+        }
+
+        [Fact]
+        public void TransferJoinsTheHeldAndTheActiveCall()
+        {
+            string held = Connected();
+            provider.HoldCall(held);
+            WaitForState("held", held);
+            int from = events.Count;
+            provider.MakeCall(Tel.MyNumber, new TelURI("tel:5552222"));
+            string active = WaitForState("connecting", null, from).SessionID;
+            WaitForState("connected", active, from);
+
+            provider.TransferCall(held, active);
+            WaitForState("disconnected", held, from);
+            WaitForState("disconnected", active, from);
         }
 
         [Fact]
@@ -160,7 +186,7 @@ namespace LyncAddin.Tests
 
             bootstrapper.Setup(m => m.ConfigurationDataManager).Returns(configuration);
             bootstrapper.Setup(m => m.LanguageManager).Returns(language.Object);
-            bootstrapper.Setup(m => m.ConversationManager).Returns(new Mock<IConversationManager>().Object);
+            bootstrapper.Setup(m => m.ConversationManager).Returns(conversations.Object);
 
             IProviderFactory factory = new IPORestProvider.IPORestProviderFactory(bootstrapper.Object);
             factory.Initialize();

@@ -216,6 +216,8 @@ namespace IPOfficeServer
                     return Redirect(user, CallId(body, "activeCall"), "connected", Value(body, "transferredTo"), "singleStepTransfer");
                 case "POST /callcontrol/deflectcall":
                     return Redirect(user, CallId(body, "callToBeDiverted"), "alerting", Value(body, "newDestination"), "redirected");
+                case "POST /callcontrol/transfercall":
+                    return Transfer(user, CallId(body, "heldCall"), CallId(body, "activeCall"));
                 case "POST /callcontrol/conferencecall":
                     return Conference(user, CallId(body, "heldCall"), CallId(body, "activeCall"));
                 case "POST /physicaldevice/setmicrophonemute":
@@ -442,6 +444,23 @@ namespace IPOfficeServer
             {
                 AnswerLater(call, next);
             }
+            return Ok();
+        }
+
+        /// <summary>Takes the user out of the held and the active call and joins their other parties.</summary>
+        private Reply Transfer(User user, string heldCallId, string activeCallId)
+        {
+            Call held, active;
+            Party heldParty = OwnParty(user, heldCallId, out held);
+            Party activeParty = OwnParty(user, activeCallId, out active);
+            if (heldParty == null || activeParty == null || held == active || heldParty.State != "hold")
+            {
+                return new Reply(404, "Not Found", null);
+            }
+            LeaveCall(held, heldParty, "normalClearing");
+            LeaveCall(active, activeParty, "normalClearing");
+            active.Parties.AddRange(held.Parties);
+            callsById.Remove(held.Id);
             return Ok();
         }
 
