@@ -7,7 +7,6 @@ namespace Framework
     /// </summary>
     public abstract class AddinContact : IContact
     {
-        private const string LOGTAG = "AddinContact: ";
         private const string WORK = "Work";
         private const string MOBILE = "Mobile";
         private const string HOME = "Home";

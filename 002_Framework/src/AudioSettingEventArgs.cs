@@ -71,11 +71,10 @@ namespace Framework
             DeviceMutedOnPC = mutedOnPC;
         }
 
-        /// <summary> The microphone mute state a mute or unmute answer reports. </summary>
+        /// <summary> A microphone mute or unmute answer: EventType tells which. </summary>
         public AudioSettingEventArgs(string eventType, bool mediaMuted)
             : this(eventType)
         {
-            MediaMuted = mediaMuted;
         }
 
         public string EventType { get; private set; }
@@ -103,8 +102,6 @@ namespace Framework
         public int PreferredRecordVolume { get; private set; }
 
         public bool DeviceMutedOnPC { get; private set; }
-
-        public bool MediaMuted { get; private set; }
 
         public override string ToString()
         {

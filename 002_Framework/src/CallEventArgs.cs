@@ -6,8 +6,6 @@ namespace Framework
     /// </summary>
     public class CallEventArgs : AbstractEventArgs
     {
-        private const string LOGTAG = "CallEventArgs: ";
-
         /// <summary>
         /// With no reason given the reason is the empty one, which the conversation takes as a
         /// plain disconnect.

@@ -25,7 +25,7 @@ namespace Framework
 
         protected IBootstrapper MyBootstrapper { get; set; }
 
-        protected IConversation MyConversation { get; set; }
+        public IConversation MyConversation { get; set; }
 
         /// <summary>
         /// The window CreateDialPadWindow gave, while it is open; null otherwise.

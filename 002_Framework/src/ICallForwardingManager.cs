@@ -6,8 +6,6 @@ namespace Framework {
   public interface ICallForwardingManager : IManageable {
     void HandleCallForwardingEvent(CallForwardingEventArgs e);
 
-    void CallFwdEventHandler(CallForwardingEventArgs e);
-
     Tel SparkForwardedNumber { get; set; }
 
     bool CallForwardingEnabled { get; set; }

@@ -6,13 +6,7 @@ namespace Framework {
   public interface IConference {
     bool ConferenceEnded { get; set; }
 
-    string ConferenceId { get; set; }
-
     IConversation LeaderConversation { get; set; }
-
-    string GetConferenceId();
-
-    string GetConferenceLeaderConversationId();
 
     void StartConference();
 
@@ -29,8 +23,6 @@ namespace Framework {
     void HandleConferenceEvent(ConferenceEventArgs e);
 
     bool IsConferenceConversation(string sessionId);
-
-    bool IsWaitingToJoinConference(string sessionId);
 
     bool IsLeaderConversation(IConversation con);
 

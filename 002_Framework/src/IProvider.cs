@@ -100,11 +100,7 @@ namespace Framework {
 
     string GetSparkCallForwardingStatus();
 
-    string GetEC500sHref(string line);
-
     StringStringDictionary GetEC500Status(string EC500sHref);
-
-    string SetEC500(string ec500Href);
 
     void CancelEC500(string EC500Href);
 
@@ -143,10 +139,6 @@ namespace Framework {
     bool SetSettingsRequestVideo(StringStringDictionary dictionary);
 
     //settings
-    void GetSelectSettingsRequest(string[] settings);
-
-    void GetSettingsRequest();
-
     void GetSettingsRequestDebug();
 
     bool SetSettingsRequestDebug(StringStringDictionary dictionary);
@@ -164,9 +156,5 @@ namespace Framework {
     bool SetTeleCommuterPhoneNumber(TeleCommuterSetting teleCommuterSetting);
 
     bool SetAccountSettings(StringStringDictionary dictionary);
-
-    bool SetLoginSettings(StringIntDictionary dictionary);
-
-    bool SetLoginSettingsForTeleCommuterMode(StringIntDictionary loginModeDictionary, StringStringDictionary teleCommuterNumberDictionary);
   }
 }

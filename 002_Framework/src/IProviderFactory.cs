@@ -6,6 +6,5 @@ namespace Framework {
   public interface IProviderFactory {
     void Initialize();
     IProvider CreateProvider();
-    ProviderType GetProviderType();
   }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 
 namespace Framework {
@@ -8,8 +7,6 @@ namespace Framework {
   /// </summary>
   public interface IUserOptionsPaneManager : IManageable {
     Window GetUserOptionsPane();
-
-    IntPtr GetUserOptionPaneHandle();
 
     bool IsMocOrAddinAtTop();
 

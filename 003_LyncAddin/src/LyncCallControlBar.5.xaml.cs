@@ -43,7 +43,6 @@ namespace LyncAddin
 
         #region Fields
 
-        private IBootstrapper myBootstrapper;
         private LyncAddinConversation myConversation;
         private IConversationManager myConversationManager;
         private ILanguageManager myLanguageManager;
@@ -111,7 +110,6 @@ namespace LyncAddin
 
         public LyncCallControlBar(LyncAddinConversation conversation, IBootstrapper bootstrapper)
         {
-            myBootstrapper = bootstrapper;
             myConversation = conversation;
             myConversationManager = bootstrapper.ConversationManager;
             myLanguageManager = bootstrapper.LanguageManager;
@@ -145,6 +143,11 @@ namespace LyncAddin
             windowHelper.InitializeIMWinVideoComponents(VideoControlPane, VideoControlPaneBorder, VideoControlPaneGrid, VideoGrid);
             windowHelper.SetPaneBorderHeight();
             UpdateNativeWindowHandle();
+            // A conversation that comes with its window (one opened in Lync) shows the bar at once.
+            if (!myConversation.ClientConversationWindowIsNull)
+            {
+                CheckAndInitializeCallControlPane();
+            }
         }
 
         #region Properties
@@ -162,7 +165,12 @@ namespace LyncAddin
         public IConversation MyConversation
         {
             get { return myConversation; }
-            set { myConversation = (LyncAddinConversation)value; }
+            set
+            {
+                myConversation = (LyncAddinConversation)value;
+                // The dial pad sends its tones for the session of the bar's conversation.
+                myDialPadManager.MyConversation = value;
+            }
         }
 
         public bool IsCallControlBarLoaded
@@ -328,6 +336,11 @@ namespace LyncAddin
 
         private void UpdateWindowHeight()
         {
+            // A message or buttons put on the video control pane open its row.
+            if (VideoControlPane.Children.Count > 0 && VideoControlPaneGrid.Height.Value == 0)
+            {
+                VideoControlPaneGrid.Height = new GridLength(VideoControlPaneBorder.Height + (SystemParameters.ResizeFrameHorizontalBorderHeight - 1));
+            }
             windowHelper.SetPaneBorderHeight();
             Matrix transform = PresentationSource.FromVisual(this).CompositionTarget.TransformToDevice;
             this.MinHeight = CalcualteMinWindowHeight();

@@ -9,8 +9,6 @@ namespace DesktopIntegration.Adapter
     {
         Type ClassType { get; set; }
 
-        string LogCritical(string method, string errorMessage, params object[] additionalInfo);
-
         string LogDebug(string method, string message = "");
 
         string LogError(string method, string errormessage, params object[] additionalInfo);
@@ -21,14 +19,6 @@ namespace DesktopIntegration.Adapter
 
         bool DebugloggingEnabled { get; set; }
 
-        bool EventLoggingEnabled { get; set; }
-
-        string MaxLogDuration { get; set; }
-
-        int MaxLogSize { get; set; }
-
         string SessionId { get; set; }
-
-        string LogPath { get; set; }
     }
 }

@@ -6,8 +6,5 @@ namespace OneXSparkXMLProvider
     /// </summary>
     public class BridgedSessionInformation : XMLObject
     {
-        public int lineAppearanceId;
-        public string lineAppearanceOwner;
-        public string lineAppearanceOwnerLabel;
     }
 }

@@ -5,6 +5,5 @@ namespace OneXSparkXMLProvider
     /// </summary>
     public class DenySessionResponse : BaseResponse
     {
-        public int connectionId;
     }
 }

@@ -5,6 +5,5 @@ namespace OneXSparkXMLProvider
     /// </summary>
     public class EndConferenceResponse : BaseResponse
     {
-        public int conferenceId;
     }
 }

@@ -6,6 +6,5 @@ namespace OneXSparkXMLProvider
     public class EndpointInfo : XMLObject
     {
         public bool registered;
-        public string userAccount;
     }
 }

@@ -6,6 +6,5 @@ namespace OneXSparkXMLProvider
     public class FailedEvent : BaseMessage
     {
         public int connectionId;
-        public int statusCode;
     }
 }

@@ -5,6 +5,5 @@ namespace OneXSparkXMLProvider
     /// </summary>
     public class HoldSessionResponse : BaseResponse
     {
-        public int connectionId;
     }
 }

@@ -17,7 +17,6 @@ namespace OneXSparkXMLProvider
         private const string LOGTAG = "SparkXMLProxy: ";
 
         private CommunicationsManager commManager;
-        private IConfigurationDataManager myConfigurationDataManager;
         private readonly object sendLock = new object();
         private int clientId = -1;
         private int nextRequestId = 0;
@@ -28,7 +27,6 @@ namespace OneXSparkXMLProvider
         public SparkXMLProxy(CommunicationsManager commManager, IConfigurationDataManager configDataMgr)
         {
             this.commManager = commManager;
-            this.myConfigurationDataManager = configDataMgr;
         }
 
         public int ClientId

@@ -5,6 +5,5 @@ namespace OneXSparkXMLProvider
     /// </summary>
     public class TransferSessionResponse : BaseResponse
     {
-        public int connectionId;
     }
 }

@@ -33,7 +33,6 @@ namespace Microsoft.Lync.Model
 
     public enum ContactEndpointType
     {
-        Invalid,
         WorkPhone,
         MobilePhone,
         HomePhone,

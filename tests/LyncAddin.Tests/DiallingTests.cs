@@ -36,7 +36,11 @@ namespace LyncAddin.Tests
             Assert.Equal("95551234", rules.NormalizeToDialable("+16135551234"));
             Assert.Equal("914165551234", rules.NormalizeToDialable("+14165551234"));
             Assert.Equal("9011442071234567", rules.NormalizeToDialable("+442071234567"));
-            Assert.Equal(new TelString("+1 613 555 1234"), new TelString("+16135551234"));
+
+            // The number a user types, as the IP Office dials it.
+            Tel.MyNumber = new TelURI("tel:+16135550000;ext=2000");
+            Tel.MyDiallingRules = rules;
+            Assert.Equal("914165551234", new TelString("(416) 555-1234").IPODialableNumber);
         }
 
         [Fact]
@@ -58,7 +62,6 @@ namespace LyncAddin.Tests
         {
             DiallingRules rules = NorthAmericanRules();
             Assert.Equal(string.Empty, rules.NormalizeToDialable(string.Empty));
-            Assert.True(AddinURI.IsNullOrEmpty(AddinURI.Create(string.Empty)));
         }
     }
 }

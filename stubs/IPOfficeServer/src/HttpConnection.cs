@@ -31,8 +31,6 @@ namespace IPOfficeServer
         /// <summary>Path without the query, trimmed ("%20" from a trailing blank included).</summary>
         public string Path { get; private set; }
 
-        public string Query { get; private set; }
-
         public Dictionary<string, string> Headers { get; private set; }
 
         public string Body { get; private set; }
@@ -59,7 +57,6 @@ namespace IPOfficeServer
             string target = parts.Length > 1 ? Uri.UnescapeDataString(parts[1]) : "/";
             int question = target.IndexOf('?');
             Path = (question < 0 ? target : target.Substring(0, question)).Trim().TrimEnd('/');
-            Query = question < 0 ? string.Empty : target.Substring(question + 1);
             string line;
             while (!string.IsNullOrEmpty(line = ReadLine()))
             {

@@ -3,10 +3,9 @@
 // header and XML bodies, and the event channel, a WebSocket at the login's subscriptionUrl that
 // carries one XML document per message. It serves what the adapter sends: login (user and
 // password checked), heartbeat, logout, make call (originated, delivered, established), answer,
-// hold, retrieve, clear, DTMF, single-step transfer, deflect, conference, microphone mute,
-// forwarding, do not disturb, device snapshot, voicemail snapshot, call log, directory and
-// presence. Users, calls, forwards, presence, voicemail and the call log live in memory. A called
-// number that is not a user here answers after AnswerDelayMs; RingUser rings a user from outside.
+// hold, retrieve, clear, DTMF, deflect, transfer, conference, microphone mute and forwarding.
+// Users, calls and forwards live in memory. A called number that is not a user here answers after
+// AnswerDelayMs; RingUser rings a user from outside.
 namespace IPOfficeServer
 {
     using System;
@@ -22,7 +21,6 @@ namespace IPOfficeServer
         private const string ServicePath = "/inyama/service";
         private static readonly XNamespace Csta = "http://www.ecma-international.org/standards/ecma-323/csta/ed4";
         private static readonly XNamespace OpenApi = "http://openapi.common.galdevia.com/";
-        private static readonly XNamespace PresenceApi = "http://openapi.common.avaya.com/";
         private static readonly string[] ForwardingTypes = { "forwardImmediate", "forwardBusy", "forwardNoAns" };
 
         private readonly object sync = new object();
@@ -106,18 +104,6 @@ namespace IPOfficeServer
             {
                 Call call;
                 return callsById.TryGetValue(callId, out call) ? call.Digits : null;
-            }
-        }
-
-        /// <summary>Leaves a voicemail message for the user's extension.</summary>
-        public void LeaveVoiceMail(string extension, string from)
-        {
-            lock (sync)
-            {
-                User user = UserByExtension(extension);
-                VoiceMessage message = new VoiceMessage { Id = nextId++, From = from };
-                user.VoiceMail.Add(message);
-                SendToUser(user, new XElement(Csta + "AVMNewMessageEvent", new XAttribute(XNamespace.Xmlns + "csta", Csta.NamespaceName), VoiceMessageElement("message", message)));
             }
         }
 
@@ -208,14 +194,10 @@ namespace IPOfficeServer
                     return ChangeOwnParty(user, CallId(body, "callToBeRetrieved"), "hold", "connected", "RetrievedEvent", "retrievedConnection", false);
                 case "POST /callcontrol/clearconnection":
                     return ClearConnection(user, CallId(body, "connectionToBeCleared"));
-                case "POST /callcontrol/clearcall":
-                    return EndCall(CallId(body, "callToBeCleared"), "normalClearing");
                 case "POST /callcontrol/generatedtmf":
                     return GenerateDigits(user, CallId(body, "connectionToSendDigits"), Value(body, "charactersToSend"));
-                case "POST /callcontrol/singlesteptransfercall":
-                    return Redirect(user, CallId(body, "activeCall"), "connected", Value(body, "transferredTo"), "singleStepTransfer");
                 case "POST /callcontrol/deflectcall":
-                    return Redirect(user, CallId(body, "callToBeDiverted"), "alerting", Value(body, "newDestination"), "redirected");
+                    return Deflect(user, CallId(body, "callToBeDiverted"), Value(body, "newDestination"));
                 case "POST /callcontrol/transfercall":
                     return Transfer(user, CallId(body, "heldCall"), CallId(body, "activeCall"));
                 case "POST /callcontrol/conferencecall":
@@ -230,42 +212,6 @@ namespace IPOfficeServer
                             new XElement(Csta + "forwardDN", user.Forwards[t].To))))).ToString());
                 case "POST /logicaldevice/setforwarding":
                     return SetForwarding(user, Value(body, "forwardingType") ?? ForwardingTypes[0], Value(body, "activateForward") == "true", Value(body, "forwardDN"));
-                case "POST /logicaldevice/setdonotdisturb":
-                    SendToUser(user, CstaElement("DoNotDisturbEvent", new XElement(Csta + "doNotDisturbOn", Value(body, "doNotDisturbOn"))));
-                    return Ok();
-                case "GET /snapshot":
-                    SendToSession(session, CstaElement("SnapshotDeviceData", callsById.Values.SelectMany(c => c.Parties.Where(p => p.User == user).Select(p =>
-                        new XElement(Csta + "snapshotDeviceResponseInfo", Connection("connectionIdentifier", c.Id), new XElement(Csta + "localConnectionState", p.State))))));
-                    return Ok();
-                case "POST /voicemail/getmessages":
-                    SendToSession(session, new XElement(Csta + "AVMSnapshotEvent", new XAttribute(XNamespace.Xmlns + "csta", Csta.NamespaceName),
-                        user.VoiceMail.Select(m => VoiceMessageElement("message", m))));
-                    return Ok();
-                case "POST /voicemail/deletemessage":
-                    user.VoiceMail.RemoveAll(m => m.Id.ToString() == Value(body, "message"));
-                    return Ok();
-                case "GET /calllog":
-                    return new Reply(200, "OK", CstaElement("SendStoredCallLogResponse", user.CallLog.Select(id => new XElement("return", new XElement("id", id)))).ToString());
-                case "DELETE /calllog":
-                    List<string> deleted = body.Descendants().Where(e => e.Name.LocalName == "entryIdList").Select(e => e.Value).ToList();
-                    user.CallLog.RemoveAll(id => deleted.Contains(id.ToString()));
-                    return Ok();
-                case "GET /directory":
-                    return new Reply(200, "OK", new XElement(OpenApi + "directorySearchResponse", new XAttribute(XNamespace.Xmlns + "ns2", OpenApi.NamespaceName),
-                        usersByName.Values.OrderBy(u => u.Extension).Select(u => new XElement("list", new XElement("id", u.Extension), new XElement("personalId", string.Empty)))).ToString());
-                case "GET /presence":
-                    IEnumerable<User> asked = request.Query.StartsWith("jids=", StringComparison.Ordinal)
-                        ? request.Query.Substring(5).Split(',').Where(usersByName.ContainsKey).Select(j => usersByName[j])
-                        : new[] { user };
-                    return new Reply(202, "Accepted", PresenceDocument(asked).ToString());
-                case "POST /presence":
-                    user.PresenceMode = Value(body, "mode") ?? user.PresenceMode;
-                    user.PresenceStatus = Value(body, "status") ?? string.Empty;
-                    foreach (Session other in sessionsById.Values.ToList())
-                    {
-                        SendToSession(other, PresenceDocument(new[] { user }));
-                    }
-                    return new Reply(202, "Accepted", null);
                 default:
                     return new Reply(404, "Not Found", null);
             }
@@ -399,7 +345,7 @@ namespace IPOfficeServer
             return Ok();
         }
 
-        /// <summary>Takes the party out of the call: it is told the call is cleared and gets a call log entry.</summary>
+        /// <summary>Takes the party out of the call: it is told the call is cleared.</summary>
         private void LeaveCall(Call call, Party party, string cause)
         {
             call.Parties.Remove(party);
@@ -407,10 +353,6 @@ namespace IPOfficeServer
             if (party.User != null)
             {
                 SendToUser(party.User, CallEvent("ConnectionClearedEvent", "droppedConnection", call, party, cause, false));
-                uint entryId = (uint)nextId++;
-                party.User.CallLog.Add(entryId);
-                SendToUser(party.User, new XElement(Csta + "CallLogEvent", new XAttribute(XNamespace.Xmlns + "csta", Csta.NamespaceName),
-                    new XElement("entry", new XElement("id", entryId))));
             }
         }
 
@@ -426,20 +368,20 @@ namespace IPOfficeServer
             return Ok();
         }
 
-        /// <summary>Single-step transfer (from a connected party) and deflect (from an alerting one).</summary>
-        private Reply Redirect(User user, string callId, string from, string destination, string cause)
+        /// <summary>Sends the user's alerting call on to another number.</summary>
+        private Reply Deflect(User user, string callId, string destination)
         {
             Call call;
             Party party = OwnParty(user, callId, out call);
-            if (party == null || party.State != from || string.IsNullOrEmpty(destination))
+            if (party == null || party.State != "alerting" || string.IsNullOrEmpty(destination))
             {
                 return new Reply(404, "Not Found", null);
             }
-            LeaveCall(call, party, cause);
+            LeaveCall(call, party, "redirected");
             Party next = new Party { Device = destination, User = UserByExtension(destination), State = "alerting" };
             call.Parties.Add(next);
             call.Called = destination;
-            NotifyAll(call, p => CallEvent("DeliveredEvent", "connection", call, p, cause, true));
+            NotifyAll(call, p => CallEvent("DeliveredEvent", "connection", call, p, "redirected", true));
             if (next.User == null)
             {
                 AnswerLater(call, next);
@@ -579,18 +521,6 @@ namespace IPOfficeServer
             return new XElement(Csta + name, new XElement(Csta + "deviceIdentifier", device));
         }
 
-        private static XElement VoiceMessageElement(string name, VoiceMessage message)
-        {
-            return new XElement(name, new XElement("id", message.Id), new XElement("from", message.From));
-        }
-
-        private XElement PresenceDocument(IEnumerable<User> users)
-        {
-            return new XElement(PresenceApi + "presenceStates", new XAttribute(XNamespace.Xmlns + "ns3", PresenceApi.NamespaceName),
-                users.Select(u => new XElement("presenceState", new XElement("jid", u.Name), new XElement("status", u.PresenceStatus),
-                    new XElement("type", "available"), new XElement("mode", u.PresenceMode))));
-        }
-
         private static string ErrorDocument(string code, string value)
         {
             return new XElement(OpenApi + "Error", new XAttribute(XNamespace.Xmlns + "ns2", OpenApi.NamespaceName),
@@ -642,10 +572,6 @@ namespace IPOfficeServer
             public User()
             {
                 Forwards = new Dictionary<string, Forward>();
-                VoiceMail = new List<VoiceMessage>();
-                CallLog = new List<uint>();
-                PresenceMode = "AVAILABLE";
-                PresenceStatus = string.Empty;
             }
 
             public string Name { get; set; }
@@ -655,14 +581,6 @@ namespace IPOfficeServer
             public string Extension { get; set; }
 
             public Dictionary<string, Forward> Forwards { get; private set; }
-
-            public List<VoiceMessage> VoiceMail { get; private set; }
-
-            public List<uint> CallLog { get; private set; }
-
-            public string PresenceMode { get; set; }
-
-            public string PresenceStatus { get; set; }
         }
 
         private class Session
@@ -714,13 +632,6 @@ namespace IPOfficeServer
             public bool Status { get; set; }
 
             public string To { get; set; }
-        }
-
-        private class VoiceMessage
-        {
-            public long Id { get; set; }
-
-            public string From { get; set; }
         }
     }
 }

@@ -1,8 +1,7 @@
 // Console host of the stand-in for the IP Office server (see IpoServer.cs).
 // Usage: mono IPOfficeServer.exe [port] [name:password:extension ...]
 //   e.g. mono IPOfficeServer.exe 8000 201:1234:201 202:1234:202
-// Then on standard input: "ring <extension> <from>" rings a user, "voicemail <extension> <from>"
-// leaves a message, "quit" stops.
+// Then on standard input: "ring <extension> <from>" rings a user, "quit" stops.
 namespace IPOfficeServer
 {
     using System;
@@ -36,10 +35,6 @@ namespace IPOfficeServer
                     if (words.Length == 3 && words[0] == "ring")
                     {
                         Console.WriteLine(server.RingUser(words[1], words[2]));
-                    }
-                    if (words.Length == 3 && words[0] == "voicemail")
-                    {
-                        server.LeaveVoiceMail(words[1], words[2]);
                     }
                 }
                 // No console (started in the background): serve until killed.

@@ -10,9 +10,7 @@ namespace Microsoft.Lync.Model.Extensibility
     [Flags]
     public enum AutomationModalities
     {
-        InstantMessage = 1,
-        Audio = 2,
-        Video = 4
+        InstantMessage = 1
     }
 
     /// <summary>What a started conversation may carry besides its participants; the add-in passes none.</summary>

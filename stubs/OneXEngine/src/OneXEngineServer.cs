@@ -3,7 +3,8 @@
 // takes NUL-terminated XML requests (root element = message name, one child element per field)
 // and answers them as the provider's SparkXMLEventHandler expects: the handshake (register,
 // settings, audio devices, login against its user list), calls made and rung, hold, retrieve,
-// end, deny and dial pad digits. Video is reported as not licensed. It sends ASCII only.
+// end, deny and dial pad digits; any other request is answered with a failure status. Video is
+// reported as not licensed. It sends ASCII only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,9 +20,12 @@ namespace OneXEngine
     {
         private class Call
         {
-            public string RemoteAddress;
             public string State; // ringing, talking, held
         }
+
+        private const string VideoLicensed = "VideoLicensed";
+        private const string PlaybackDevice = "Speakers";
+        private const string MicrophoneDevice = "Microphone";
 
         private readonly TcpListener listener;
         private readonly object sendLock = new object();
@@ -42,8 +46,8 @@ namespace OneXEngine
             SetSetting("SipUserAccount", string.Empty);
             SetSetting("SipUserPassword", string.Empty);
             SetSetting("SipProxyServerList", string.Empty);
-            // No video licence here: video stays off and VideoLicensed says so.
-            SetSetting("VideoLicensed", "0");
+            // No video licence here: video stays off and VideoLicensed says so, whatever it is told.
+            SetSetting(VideoLicensed, "0");
             SetSetting("EnableVideo", "0");
             SetSetting("UserEnableVideo", "0");
             SetSetting("EnableH263", "1");
@@ -71,16 +75,7 @@ namespace OneXEngine
         {
             lock (settings)
             {
-                settings[name] = new XElement("value", new XElement("stringValue", value));
-            }
-        }
-
-        public string GetSetting(string name)
-        {
-            lock (settings)
-            {
-                XElement value;
-                return settings.TryGetValue(name, out value) ? value.Elements().Select(e => e.Value).FirstOrDefault() : null;
+                settings[name] = new XElement("value", new XElement("stringValue", name == VideoLicensed ? "0" : value));
             }
         }
 
@@ -123,7 +118,7 @@ namespace OneXEngine
             lock (calls)
             {
                 connectionId = nextConnectionId++;
-                calls[connectionId] = new Call { RemoteAddress = remoteAddress, State = "ringing" };
+                calls[connectionId] = new Call { State = "ringing" };
             }
             Send(new XElement("IncomingSessionEvent",
                 new XElement("connectionId", connectionId),
@@ -228,8 +223,8 @@ namespace OneXEngine
                     break;
                 case "GetAudioDevicesRequest":
                     Send(Response(responseName, requestId, 0, null,
-                        Device("playbackList", "playback", "Speakers"),
-                        Device("microphoneList", "microphone", "Microphone"),
+                        Device("playbackList", "playback", PlaybackDevice),
+                        Device("microphoneList", "microphone", MicrophoneDevice),
                         new XElement("enableRingerDevice", "false"),
                         new XElement("enableRingViaSecondDevice", "false")));
                     break;
@@ -266,8 +261,11 @@ namespace OneXEngine
                 case "DenySessionRequest":
                     CallAction(name, responseName, request, requestId);
                     break;
+                case "SetAudioDevicesRequest":
+                    SetAudioDevices(request, requestId);
+                    break;
                 default:
-                    Send(Response(responseName, requestId, 0, null));
+                    Send(Response(responseName, requestId, 1, "not served by the stand-in"));
                     break;
             }
         }
@@ -295,8 +293,12 @@ namespace OneXEngine
             {
                 foreach (XElement data in request.Elements("data"))
                 {
+                    string name = (string)data.Element("name");
                     XElement value = data.Element("value") ?? new XElement("value");
-                    settings[(string)data.Element("name")] = new XElement(value);
+                    if (name != VideoLicensed)
+                    {
+                        settings[name] = new XElement(value);
+                    }
                 }
             }
             Send(Response("SetSettingsResponse", requestId, 0, null));
@@ -304,6 +306,23 @@ namespace OneXEngine
             {
                 SettingsChanged(this, EventArgs.Empty);
             }
+        }
+
+        /// <summary>
+        /// The chosen devices must be the ones GetAudioDevicesResponse offers; the ringer is a
+        /// playback device.
+        /// </summary>
+        private void SetAudioDevices(XElement request, int requestId)
+        {
+            bool known = IsDevice(request.Element("playbackDevice"), PlaybackDevice)
+                && IsDevice(request.Element("microphoneDevice"), MicrophoneDevice)
+                && IsDevice(request.Element("ringerDevice"), PlaybackDevice);
+            Send(Response("SetAudioDevicesResponse", requestId, known ? 0 : 1, known ? null : "unknown audio device"));
+        }
+
+        private static bool IsDevice(XElement device, string name)
+        {
+            return device == null || (string)device.Element("name") == name;
         }
 
         /// <summary>
@@ -339,7 +358,7 @@ namespace OneXEngine
             lock (calls)
             {
                 connectionId = nextConnectionId++;
-                calls[connectionId] = new Call { RemoteAddress = remoteAddress, State = "talking" };
+                calls[connectionId] = new Call { State = "talking" };
             }
             Send(Response("CreateSessionResponse", requestId, 0, null,
                 new XElement("connectionId", connectionId), new XElement("remoteAddress", remoteAddress)));

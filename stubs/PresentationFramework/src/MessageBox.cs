@@ -8,18 +8,18 @@ using System.Reflection;
 
 namespace System.Windows
 {
-    public enum MessageBoxButton { OK = 0, OKCancel = 1, YesNoCancel = 3, YesNo = 4 }
+    public enum MessageBoxButton { OK = 0, YesNo = 4 }
 
-    public enum MessageBoxImage { None = 0, Hand = 16, Error = 16, Stop = 16, Question = 32, Exclamation = 48, Warning = 48, Asterisk = 64, Information = 64 }
+    public enum MessageBoxImage { Exclamation = 48, Warning = 48, Asterisk = 64 }
 
-    public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
+    public enum MessageBoxResult { None = 0, OK = 1, Yes = 6, No = 7 }
 
     public static class MessageBox
     {
         public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
         {
             Console.Error.WriteLine("MessageBox [" + caption + "]: " + messageBoxText);
-            return button == MessageBoxButton.YesNo || button == MessageBoxButton.YesNoCancel ? MessageBoxResult.Yes : MessageBoxResult.OK;
+            return button == MessageBoxButton.YesNo ? MessageBoxResult.Yes : MessageBoxResult.OK;
         }
     }
 }

@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace System.Windows.Threading
 {
-    public enum DispatcherPriority { Invalid = -1, Inactive = 0, SystemIdle, ApplicationIdle, ContextIdle, Background, Input, Loaded, Render, DataBind, Normal, Send }
+    public enum DispatcherPriority { ApplicationIdle = 2, Normal = 9, Send = 10 }
 
     public class DispatcherOperation { }
 
