@@ -300,7 +300,8 @@ namespace OneXSparkXMLProvider
 
         /// <summary>
         /// The request id is kept so that the SetVolumeResponse can be told apart as the answer to
-        /// a speaker mute or unmute.
+        /// a speaker mute or unmute. It is kept before sending, as the response can arrive before
+        /// the send returns.
         /// </summary>
         public bool BuildMuteUnmuteSpeakerRequest(string deviceType, string deviceName, int volume, bool isMuteRequest)
         {
@@ -309,13 +310,12 @@ namespace OneXSparkXMLProvider
             request.deviceName = deviceName;
             request.volume = volume;
             request.mute = isMuteRequest;
-            if (!Send(request))
-                return false;
+            request.requestId = Interlocked.Increment(ref nextRequestId);
             if (isMuteRequest)
                 muteSpeakerRequestId = request.requestId;
             else
                 unMuteSpeakerRequestId = request.requestId;
-            return true;
+            return Send(request);
         }
 
         public bool BuildSendMuteMicrophoneRquest()
@@ -429,13 +429,14 @@ namespace OneXSparkXMLProvider
         }
 
         /// <summary>
-        /// Gives the request the client id and a new request id and sends it; false when the
-        /// socket is not open or the send fails.
+        /// Gives the request the client id and, unless it has one, a new request id and sends it;
+        /// false when the socket is not open or the send fails.
         /// </summary>
         private bool Send(BaseRequest request)
         {
             request.clientId = clientId;
-            request.requestId = Interlocked.Increment(ref nextRequestId);
+            if (request.requestId == 0)
+                request.requestId = Interlocked.Increment(ref nextRequestId);
             try
             {
                 lock (sendLock)

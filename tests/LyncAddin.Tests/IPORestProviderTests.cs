@@ -20,9 +20,11 @@ namespace LyncAddin.Tests
         private const int Port = 18095;
         private const string MyExtension = "201";
         private const string FarEnd = "5551234";
+        private const string IpoKey = "SOFTWARE\\Galdevia\\Galdevia Microsoft Lync Integration\\IPORestProvider";
 
         private readonly IpoServer server = new IpoServer(Port);
         private readonly List<CallEventArgs> events = new List<CallEventArgs>();
+        private readonly List<ConferenceEventArgs> conferenceEvents = new List<ConferenceEventArgs>();
         private readonly Mock<ICallForwardingManager> forwarding = new Mock<ICallForwardingManager>();
         private readonly Mock<IConversationManager> conversations = new Mock<IConversationManager>();
         private IProvider provider;
@@ -42,6 +44,7 @@ namespace LyncAddin.Tests
                 provider.Disable();
             }
             server.Stop();
+            Tel.MyDiallingRules = null;
         }
 
         [Fact]
@@ -117,6 +120,17 @@ namespace LyncAddin.Tests
         }
 
         [Fact]
+        public void IncomingCallIsRedirected()
+        {
+            Enabled();
+            string session = server.RingUser(MyExtension, FarEnd);
+            WaitForState("alerting", session);
+            provider.RedirectCall(session, new TelURI("tel:5557777"));
+            WaitForState("disconnected", session);
+            Assert.Contains("5557777", server.Parties(session));
+        }
+
+        [Fact]
         public void HoldAndRetrieve()
         {
             string session = Connected();
@@ -142,6 +156,64 @@ namespace LyncAddin.Tests
             provider.TransferCall(held, active);
             WaitForState("disconnected", held, from);
             WaitForState("disconnected", active, from);
+        }
+
+        [Fact]
+        public void ConferenceJoinsTheHeldCallToTheLeadingCall()
+        {
+            string held = Connected();
+            provider.HoldCall(held);
+            WaitForState("held", held);
+            int from = events.Count;
+            provider.MakeCall(Tel.MyNumber, new TelURI("tel:5552222"));
+            string leader = WaitForState("connecting", null, from).SessionID;
+            WaitForState("connected", leader, from);
+
+            // As AddinConference drives it: create, the leader joins, then the other call.
+            IConversation leading = Mock.Of<IConversation>(c => c.SessionID == leader);
+            conversations.Setup(m => m.ActiveConference).Returns(Mock.Of<IConference>(c => c.LeaderConversation == leading));
+            provider.CreateConference();
+            WaitForConference("conferenceCreated", leader, leader);
+            provider.JoinToConference(leader, leader);
+            WaitForConference("conferenceJoined", leader, leader);
+            provider.JoinToConference(held, leader);
+            WaitForConference("conferenceJoined", leader, held);
+            Assert.Contains(FarEnd, server.Parties(leader));
+        }
+
+        [Fact]
+        public void DialPlanFromTheRegistryShapesTheNumberDialled()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(IpoKey))
+            {
+                key.SetValue("DialPlanOutsideLineAccessCode", "9");
+                key.SetValue("DialPlanCountryCode", "1");
+                key.SetValue("DialPlanAreaCode", "613");
+                key.SetValue("DialPlanLongDistanceAccessCode", "1");
+                key.SetValue("DialPlanInternationalAccessCode", "011");
+                key.SetValue("DialPlanExtensionLengthList", "3");
+                key.SetValue("DialPlanNationalPhoneNumbLengthList", "10");
+            }
+            Enabled();
+            provider.MakeCall(Tel.MyNumber, new TelURI("tel:+14165551234"));
+            string session = WaitForState("connecting").SessionID;
+            Assert.Contains("914165551234", server.Parties(session));
+        }
+
+        [Fact]
+        public void SwitchOutOfServiceAndBackLogsInAgain()
+        {
+            Enabled();
+            server.SetSwitchInService(false);
+            WaitFor(() => Called("HandleServiceProviderOutofService"), "not out of service");
+            Assert.False(provider.ProviderInService);
+
+            server.SetSwitchInService(true);
+            WaitFor(() => Called("HandleServiceProviderRestore"), "not back in service");
+            Assert.True(provider.ProviderInService);
+            // The events of the new session come through.
+            provider.MakeCall(Tel.MyNumber, new TelURI("tel:" + FarEnd));
+            WaitForState("connected", WaitForState("connecting").SessionID);
         }
 
         [Fact]
@@ -194,7 +266,13 @@ namespace LyncAddin.Tests
 
             Mock<ICallEventHandler> handler = new Mock<ICallEventHandler>();
             handler.Setup(m => m.HandleCallEvent(It.IsAny<AbstractEventArgs>()))
-                .Callback((AbstractEventArgs e) => { lock (events) { events.Add((CallEventArgs)e); } });
+                .Callback((AbstractEventArgs e) =>
+                {
+                    lock (events)
+                    {
+                        if (e is ConferenceEventArgs) { conferenceEvents.Add((ConferenceEventArgs)e); } else { events.Add((CallEventArgs)e); }
+                    }
+                });
             provider.SetCallEventHandler(handler.Object);
             provider.SetCallForwardingEventHandler(forwarding.Object);
             return provider;
@@ -228,6 +306,22 @@ namespace LyncAddin.Tests
             return found;
         }
 
+        private void WaitForConference(string state, string conference, string session)
+        {
+            WaitFor(() =>
+            {
+                lock (events)
+                {
+                    return conferenceEvents.Any(e => e.State == state && e.ConferenceID == conference && e.SessionID == session);
+                }
+            }, "no " + state + " for " + session);
+        }
+
+        private bool Called(string conversationManagerMethod)
+        {
+            return conversations.Invocations.Any(i => i.Method.Name == conversationManagerMethod);
+        }
+
         private void WaitFor(Func<bool> condition, string what)
         {
             DateTime until = DateTime.Now.AddSeconds(10);
@@ -252,8 +346,13 @@ namespace LyncAddin.Tests
             {
                 key.SetValue("ComponentID", "Microsoft Lync");
             }
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Galdevia\\Galdevia Microsoft Lync Integration\\IPORestProvider"))
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(IpoKey))
             {
+                // No dial plan unless a test writes one.
+                foreach (string name in key.GetValueNames().Where(n => n.StartsWith("DialPlan")))
+                {
+                    key.DeleteValue(name);
+                }
                 key.SetValue("ServerIP", "127.0.0.1");
                 key.SetValue("ServerPort", port.ToString());
                 key.SetValue("UserAccount", MyExtension);

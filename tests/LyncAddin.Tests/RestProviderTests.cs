@@ -90,6 +90,17 @@ namespace LyncAddin.Tests
         }
 
         [Fact]
+        public void IncomingCallIsRedirected()
+        {
+            Enabled();
+            string session = server.RingLine(MyLine, FarEnd);
+            WaitForState("alerting", session);
+            provider.RedirectCall(session, new TelURI("tel:+15557777"));
+            WaitForState("redirected", session);
+            Assert.Contains("+15557777", server.GetParties(session));
+        }
+
+        [Fact]
         public void HoldAndRetrieve()
         {
             string session = Connected();

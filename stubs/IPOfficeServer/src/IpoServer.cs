@@ -3,7 +3,8 @@
 // header and XML bodies, and the event channel, a WebSocket at the login's subscriptionUrl that
 // carries one XML document per message. It serves what the adapter sends: login (user and
 // password checked), heartbeat, logout, make call (originated, delivered, established), answer,
-// hold, retrieve, clear, DTMF, deflect, transfer, conference, microphone mute and forwarding.
+// hold, retrieve, clear, DTMF, deflect, transfer, conference, microphone mute and forwarding, and
+// the switch going out of service and back.
 // Users, calls and forwards live in memory. A called number that is not a user here answers after
 // AnswerDelayMs; RingUser rings a user from outside.
 namespace IPOfficeServer
@@ -104,6 +105,31 @@ namespace IPOfficeServer
             {
                 Call call;
                 return callsById.TryGetValue(callId, out call) ? call.Digits : null;
+            }
+        }
+
+        /// <summary>The devices in the call now (empty once it has ended).</summary>
+        public string[] Parties(string callId)
+        {
+            lock (sync)
+            {
+                Call call;
+                return callsById.TryGetValue(callId, out call) ? call.Parties.Select(p => p.Device).ToArray() : new string[0];
+            }
+        }
+
+        /// <summary>
+        /// The IP Office switch behind this server goes out of service or comes back: every
+        /// logged-in session is told on its event channel.
+        /// </summary>
+        public void SetSwitchInService(bool inService)
+        {
+            lock (sync)
+            {
+                foreach (Session session in sessionsById.Values.ToList())
+                {
+                    SendToSession(session, CstaElement(inService ? "BackInServiceEvent" : "OutOfServiceEvent"));
+                }
             }
         }
 

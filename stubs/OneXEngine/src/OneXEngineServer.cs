@@ -3,8 +3,9 @@
 // takes NUL-terminated XML requests (root element = message name, one child element per field)
 // and answers them as the provider's SparkXMLEventHandler expects: the handshake (register,
 // settings, audio devices, login against its user list), calls made and rung, hold, retrieve,
-// end, deny and dial pad digits; any other request is answered with a failure status. Video is
-// reported as not licensed. It sends ASCII only.
+// end, deny, dial pad digits, transfer, conference, microphone mute, device choice, volume and
+// speaker mute, and the extension's feature buttons (EC500, extend call); any other request is
+// answered with a failure status. Video is reported as not licensed. It sends ASCII only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,15 +24,32 @@ namespace OneXEngine
             public string State; // ringing, talking, held
         }
 
+        private class AudioDevice
+        {
+            public string Kind; // playback, microphone
+            public string Name;
+            public bool Preferred;
+            public int Volume = 75;
+            public bool Muted;
+        }
+
         private const string VideoLicensed = "VideoLicensed";
-        private const string PlaybackDevice = "Speakers";
-        private const string MicrophoneDevice = "Microphone";
 
         private readonly TcpListener listener;
         private readonly object sendLock = new object();
         private readonly Dictionary<string, XElement> settings = new Dictionary<string, XElement>();
         private readonly Dictionary<int, Call> calls = new Dictionary<int, Call>();
         private readonly StringBuilder receivedDigits = new StringBuilder();
+        private readonly List<AudioDevice> devices = new List<AudioDevice>
+        {
+            new AudioDevice { Kind = "playback", Name = "Speakers", Preferred = true },
+            new AudioDevice { Kind = "playback", Name = "Headset" },
+            new AudioDevice { Kind = "microphone", Name = "Microphone", Preferred = true }
+        };
+        private readonly HashSet<int> conferences = new HashSet<int>();
+        private readonly List<int> extendedCalls = new List<int>();
+        private bool enableRingerDevice;
+        private bool enableRingViaSecondDevice;
         private Socket client;
         private int clientId;
         private int nextClientId;
@@ -43,6 +61,7 @@ namespace OneXEngine
         {
             listener = new TcpListener(IPAddress.Loopback, port);
             Users = new Dictionary<string, string>();
+            Features = new Dictionary<string, string>();
             SetSetting("SipUserAccount", string.Empty);
             SetSetting("SipUserPassword", string.Empty);
             SetSetting("SipProxyServerList", string.Empty);
@@ -58,6 +77,15 @@ namespace OneXEngine
 
         /// <summary>The call server's users: extension to password.</summary>
         public Dictionary<string, string> Users { get; private set; }
+
+        /// <summary>The extension's feature buttons (ec500, extnd-call, ...): name to state, on or off.</summary>
+        public Dictionary<string, string> Features { get; private set; }
+
+        /// <summary>The calls extended to the user's mobile phone (extend call), by connection id.</summary>
+        public int[] ExtendedCalls
+        {
+            get { lock (extendedCalls) { return extendedCalls.ToArray(); } }
+        }
 
         /// <summary>The dial pad digits received on calls, in order.</summary>
         public string ReceivedDigits
@@ -222,11 +250,7 @@ namespace OneXEngine
                     SetSettings(request, requestId);
                     break;
                 case "GetAudioDevicesRequest":
-                    Send(Response(responseName, requestId, 0, null,
-                        Device("playbackList", "playback", PlaybackDevice),
-                        Device("microphoneList", "microphone", MicrophoneDevice),
-                        new XElement("enableRingerDevice", "false"),
-                        new XElement("enableRingViaSecondDevice", "false")));
+                    GetAudioDevices(requestId);
                     break;
                 case "LoginRequest":
                     Login(request, requestId);
@@ -263,6 +287,26 @@ namespace OneXEngine
                     break;
                 case "SetAudioDevicesRequest":
                     SetAudioDevices(request, requestId);
+                    break;
+                case "SetVolumeRequest":
+                case "GetVolumeRequest":
+                    Volume(name, responseName, request, requestId);
+                    break;
+                case "MuteMediaRequest":
+                case "UnMuteMediaRequest":
+                    MuteMicrophone(responseName, requestId, name == "MuteMediaRequest");
+                    break;
+                case "TransferSessionRequest":
+                    Transfer(request, requestId);
+                    break;
+                case "CreateConferenceRequest":
+                    CreateConference(requestId);
+                    break;
+                case "MoveSessionToConferenceRequest":
+                    MoveToConference(request, requestId);
+                    break;
+                case "ASTFeatureInvocationRequest":
+                    InvokeFeature(responseName, request, requestId);
                     break;
                 default:
                     Send(Response(responseName, requestId, 1, "not served by the stand-in"));
@@ -308,21 +352,201 @@ namespace OneXEngine
             }
         }
 
+        private void GetAudioDevices(int requestId)
+        {
+            lock (devices)
+            {
+                Send(Response("GetAudioDevicesResponse", requestId, 0, null,
+                    devices.Select(d => new XElement(d.Kind + "List",
+                        new XElement("type", d.Kind),
+                        new XElement("guid", "{" + d.Kind + "-" + d.Name + "}"),
+                        new XElement("name", d.Name),
+                        new XElement("state", "active"),
+                        new XElement("preferred", d.Preferred ? "true" : "false"),
+                        new XElement("volume", d.Volume),
+                        new XElement("available", "true"))).ToArray()
+                    .Concat(new[]
+                    {
+                        new XElement("enableRingerDevice", enableRingerDevice ? "true" : "false"),
+                        new XElement("enableRingViaSecondDevice", enableRingViaSecondDevice ? "true" : "false")
+                    }).ToArray()));
+            }
+        }
+
         /// <summary>
-        /// The chosen devices must be the ones GetAudioDevicesResponse offers; the ringer is a
-        /// playback device.
+        /// The chosen devices must be ones GetAudioDevicesResponse offers (the ringer a playback
+        /// device); each becomes the preferred one of its kind.
         /// </summary>
         private void SetAudioDevices(XElement request, int requestId)
         {
-            bool known = IsDevice(request.Element("playbackDevice"), PlaybackDevice)
-                && IsDevice(request.Element("microphoneDevice"), MicrophoneDevice)
-                && IsDevice(request.Element("ringerDevice"), PlaybackDevice);
-            Send(Response("SetAudioDevicesResponse", requestId, known ? 0 : 1, known ? null : "unknown audio device"));
+            lock (devices)
+            {
+                AudioDevice playback = null, microphone = null, ringer = null;
+                bool known = FindDevice(request.Element("playbackDevice"), "playback", out playback)
+                    && FindDevice(request.Element("microphoneDevice"), "microphone", out microphone)
+                    && FindDevice(request.Element("ringerDevice"), "playback", out ringer);
+                if (known)
+                {
+                    foreach (AudioDevice chosen in new[] { playback, microphone }.Where(d => d != null))
+                    {
+                        devices.Where(d => d.Kind == chosen.Kind).ToList().ForEach(d => d.Preferred = d == chosen);
+                    }
+                    enableRingerDevice = (string)request.Element("enableRingerDevice") == "true";
+                    enableRingViaSecondDevice = (string)request.Element("enableRingViaSecondDevice") == "true";
+                }
+                Send(Response("SetAudioDevicesResponse", requestId, known ? 0 : 1, known ? null : "unknown audio device"));
+            }
         }
 
-        private static bool IsDevice(XElement device, string name)
+        /// <summary>
+        /// True when the element is absent (device null) or names a device of that kind.
+        /// </summary>
+        private bool FindDevice(XElement element, string kind, out AudioDevice device)
         {
-            return device == null || (string)device.Element("name") == name;
+            device = element == null ? null : devices.FirstOrDefault(d => d.Kind == kind && d.Name == (string)element.Element("name"));
+            return element == null || device != null;
+        }
+
+        /// <summary>
+        /// A device's volume: a ringer is a playback device. A mute keeps the volume for the
+        /// unmute and reads as 0 meanwhile; an unmute sets the volume it carries.
+        /// </summary>
+        private void Volume(string name, string responseName, XElement request, int requestId)
+        {
+            string type = (string)request.Element("deviceType");
+            lock (devices)
+            {
+                AudioDevice device = devices.FirstOrDefault(d => d.Name == (string)request.Element("deviceName")
+                    && d.Kind == (type == "ringer" ? "playback" : type));
+                if (device == null)
+                {
+                    Send(Response(responseName, requestId, 1, "unknown audio device"));
+                }
+                else if (name == "GetVolumeRequest")
+                {
+                    Send(Response(responseName, requestId, 0, null,
+                        new XElement("deviceType", type), new XElement("volume", device.Muted ? 0 : device.Volume)));
+                }
+                else
+                {
+                    device.Muted = (string)request.Element("mute") == "true";
+                    if (!device.Muted)
+                    {
+                        device.Volume = IntOf(request, "volume");
+                    }
+                    Send(Response(responseName, requestId, 0, null));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Mutes or unmutes the microphone of the call in progress: the mute state event comes
+        /// before the response.
+        /// </summary>
+        private void MuteMicrophone(string responseName, int requestId, bool mute)
+        {
+            int talking = TalkingCall();
+            if (talking == -1)
+            {
+                Send(Response(responseName, requestId, 1, "no active call"));
+                return;
+            }
+            Send(new XElement("MuteStateEvent", new XElement("connectionId", talking), new XElement("audioMuted", mute ? "true" : "false")));
+            Send(Response(responseName, requestId, 0, null));
+        }
+
+        /// <summary>
+        /// Connects the far end of one call to the far end of the other: both leave the user.
+        /// </summary>
+        private void Transfer(XElement request, int requestId)
+        {
+            int from = IntOf(request, "connectionId");
+            int to = IntOf(request, "targetConnectionId");
+            bool connected;
+            lock (calls)
+            {
+                connected = from != to && new[] { from, to }.All(id => calls.ContainsKey(id) && calls[id].State != "ringing");
+            }
+            Send(Response("TransferSessionResponse", requestId, connected ? 0 : 1, connected ? null : "call not found",
+                new XElement("connectionId", from)));
+            if (connected)
+            {
+                EndCall(from);
+                EndCall(to);
+            }
+        }
+
+        private void CreateConference(int requestId)
+        {
+            if (!registered)
+            {
+                Send(Response("CreateConferenceResponse", requestId, 1, "not logged in"));
+                return;
+            }
+            int conferenceId;
+            lock (calls)
+            {
+                conferenceId = nextConnectionId++;
+                conferences.Add(conferenceId);
+            }
+            Send(Response("CreateConferenceResponse", requestId, 0, null, new XElement("conferenceId", conferenceId)));
+            Send(new XElement("ConferenceCreatedEvent", new XElement("conferenceId", conferenceId)));
+        }
+
+        private void MoveToConference(XElement request, int requestId)
+        {
+            int connectionId = IntOf(request, "connectionId");
+            int conferenceId = IntOf(request, "conferenceId");
+            bool moved;
+            lock (calls)
+            {
+                moved = conferences.Contains(conferenceId) && calls.ContainsKey(connectionId) && calls[connectionId].State != "ringing";
+            }
+            Send(Response("MoveSessionToConferenceResponse", requestId, moved ? 0 : 1, moved ? null : "call or conference not found",
+                new XElement("connectionId", connectionId), new XElement("conferenceId", conferenceId)));
+        }
+
+        /// <summary>
+        /// Turns a feature button of the extension on or off and lists the buttons again; extend
+        /// call instead sends the call in progress to the user's mobile phone.
+        /// </summary>
+        private void InvokeFeature(string responseName, XElement request, int requestId)
+        {
+            string feature = (string)request.Element("fnu") ?? string.Empty;
+            string state = (string)request.Element("state");
+            int talking = TalkingCall();
+            bool extend = feature == "extnd-call";
+            if (!registered || !Features.ContainsKey(feature) || (state != "on" && state != "off") || (extend && talking == -1))
+            {
+                Send(Response(responseName, requestId, 1, "feature not available"));
+                return;
+            }
+            if (extend)
+            {
+                lock (extendedCalls)
+                {
+                    extendedCalls.Add(talking);
+                }
+            }
+            else
+            {
+                Features[feature] = state;
+            }
+            Send(Response(responseName, requestId, 0, null));
+            if (!extend)
+            {
+                SendFeatures();
+            }
+        }
+
+        private void SendFeatures()
+        {
+            if (Features.Count > 0)
+            {
+                Send(new XElement("ASTFeaturesListEvent", new XElement("list",
+                    Features.Select(f => new XElement("feature",
+                        new XElement("fnu", f.Key), new XElement("label", f.Key), new XElement("state", f.Value))))));
+            }
         }
 
         /// <summary>
@@ -341,6 +565,7 @@ namespace OneXEngine
             registered = true;
             Send(Response("LoginResponse", requestId, 0, null));
             Send(new XElement("LoginStatusEvent", new XElement("registered", "true"), new XElement("statusCode", 0)));
+            SendFeatures();
         }
 
         /// <summary>
@@ -368,12 +593,7 @@ namespace OneXEngine
 
         private void PressButton(XElement request, int requestId)
         {
-            bool talking;
-            lock (calls)
-            {
-                talking = calls.Values.Any(call => call.State == "talking");
-            }
-            if (!talking)
+            if (TalkingCall() == -1)
             {
                 Send(Response("PressButtonResponse", requestId, 1, "no active call"));
                 return;
@@ -433,6 +653,15 @@ namespace OneXEngine
             }
         }
 
+        /// <summary>The connection id of a call in progress, or -1.</summary>
+        private int TalkingCall()
+        {
+            lock (calls)
+            {
+                return calls.Where(call => call.Value.State == "talking").Select(call => call.Key).DefaultIfEmpty(-1).First();
+            }
+        }
+
         private void EndCall(int connectionId)
         {
             lock (calls)
@@ -451,18 +680,6 @@ namespace OneXEngine
             }
             response.Add(fields);
             return response;
-        }
-
-        private static XElement Device(string listName, string type, string name)
-        {
-            return new XElement(listName,
-                new XElement("type", type),
-                new XElement("guid", "{" + type + "-0}"),
-                new XElement("name", name),
-                new XElement("state", "active"),
-                new XElement("preferred", "true"),
-                new XElement("volume", 75),
-                new XElement("available", "true"));
         }
 
         private static int IntOf(XElement message, string name)

@@ -3,8 +3,9 @@
 // 127.0.0.1 at the ServerPort of ...\Galdevia Microsoft Lync Integration\OneXSparkXMLProvider
 // (HKLM, default 6225) until the add-in sends ShutdownRequest. Its stored settings and the call
 // server's users are the lines of onexcengine.settings beside it: "Name=Value" for a setting
-// (SipUserAccount, SipUserPassword, SipProxyServerList, ...) and "user Extension=Password" for a
-// user who may log in. Settings the add-in changes are written back to that file.
+// (SipUserAccount, SipUserPassword, SipProxyServerList, ...), "user Extension=Password" for a
+// user who may log in and "feature Name=on|off" for a feature button of the extension (ec500,
+// extnd-call). Settings the add-in changes are written back to that file.
 using System;
 using System.IO;
 using System.Linq;
@@ -37,6 +38,8 @@ namespace OneXEngine
                     string value = line.Substring(equals + 1).Trim();
                     if (name.StartsWith("user "))
                         server.Users[name.Substring(5).Trim()] = value;
+                    else if (name.StartsWith("feature "))
+                        server.Features[name.Substring(8).Trim()] = value;
                     else
                         server.SetSetting(name, value);
                 }
@@ -45,7 +48,8 @@ namespace OneXEngine
             {
                 File.WriteAllLines(settingsFile,
                     server.GetSettings().Select(s => s.Key + "=" + s.Value)
-                        .Concat(server.Users.Select(u => "user " + u.Key + "=" + u.Value)).ToArray());
+                        .Concat(server.Users.Select(u => "user " + u.Key + "=" + u.Value))
+                        .Concat(server.Features.Select(f => "feature " + f.Key + "=" + f.Value)).ToArray());
             };
             ManualResetEvent shutdown = new ManualResetEvent(false);
             server.ShutdownRequested += delegate { shutdown.Set(); };

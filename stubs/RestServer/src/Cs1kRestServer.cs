@@ -110,6 +110,16 @@ namespace RestServer
             }
         }
 
+        /// <summary>The numbers of the active parties in the session of a connection.</summary>
+        public string[] GetParties(string connectionHref)
+        {
+            lock (sync)
+            {
+                Connection c = sessionsById.Values.SelectMany(s => s.Connections).FirstOrDefault(x => x.Href == connectionHref);
+                return c == null ? new string[0] : c.Session.Connections.Where(x => x.Active).Select(x => x.Number).ToArray();
+            }
+        }
+
         /// <summary>The number the line is forwarded to, or null.</summary>
         public string GetForward(string lineNumber)
         {
