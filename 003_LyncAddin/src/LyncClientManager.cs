@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Threading;
 using Microsoft.Lync.Model;
@@ -23,18 +22,6 @@ namespace LyncAddin
         private LyncProcessManager processManager;
         private bool isCommunicatorSignedOut = true;
         private bool subscribedToLifeCycleEvents;
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct RECT
-        {
-            public int Left;
-            public int Top;
-            public int Right;
-            public int Bottom;
-        }
-
-        [DllImport("user32.dll", SetLastError = true)]
-        private static extern bool GetWindowRect(IntPtr hWnd, out RECT lpRect);
 
         public LyncClientManager(IBootstrapper bootstrapper)
         {
@@ -261,19 +248,19 @@ namespace LyncAddin
 
         public double ClientWindowWidth
         {
-            get { RECT rect = ClientWindowRect(); return rect.Right - rect.Left; }
+            get { NativeMethods.RECT rect = ClientWindowRect(); return rect.Right - rect.Left; }
         }
 
         /// <summary>
         /// The Lync main window's place on the screen in pixels; all zero when it is not found.
         /// </summary>
-        private RECT ClientWindowRect()
+        private NativeMethods.RECT ClientWindowRect()
         {
-            RECT rect;
+            NativeMethods.RECT rect;
             IntPtr handle = processManager.GetLyncWindowHandle();
-            if (handle == IntPtr.Zero || !GetWindowRect(handle, out rect))
+            if (handle == IntPtr.Zero || !NativeMethods.GetWindowRect(handle, out rect))
             {
-                rect = new RECT();
+                rect = new NativeMethods.RECT();
             }
             return rect;
         }

@@ -23,18 +23,6 @@ namespace LyncAddin
     {
         private const string LOGTAG = "LyncUserOptionsPane: ";
 
-        [StructLayout(LayoutKind.Sequential)]
-        private struct RECT
-        {
-            public int Left;
-            public int Top;
-            public int Right;
-            public int Bottom;
-        }
-
-        [DllImport("user32.dll")]
-        private static extern bool GetWindowRect(IntPtr hWnd, out RECT lpRect);
-
         [DllImport("user32.dll")]
         private static extern bool IsWindowVisible(IntPtr hWnd);
 
@@ -636,8 +624,8 @@ namespace LyncAddin
                 AttachToClientWindow(handle);
             }
 
-            RECT rect;
-            if (handle == IntPtr.Zero || !IsWindowVisible(handle) || IsIconic(handle) || !GetWindowRect(handle, out rect))
+            NativeMethods.RECT rect;
+            if (handle == IntPtr.Zero || !IsWindowVisible(handle) || IsIconic(handle) || !NativeMethods.GetWindowRect(handle, out rect))
             {
                 if (IsVisible)
                 {

@@ -1822,8 +1822,9 @@ namespace RestProvider
 
             try
             {
-                // The digits are escaped, so that "#" reaches the server instead of starting a fragment.
-                string uriSendDialpadRequest = sessionid + "/generate_dtmf?digits=" + Uri.EscapeDataString(dialpadKeys);
+                // The dial pad sends "#" already escaped (Constants.Pound_Key), other callers plain; either
+                // way it is escaped once, so that it reaches the server instead of starting a fragment.
+                string uriSendDialpadRequest = sessionid + "/generate_dtmf?digits=" + Uri.EscapeDataString(Uri.UnescapeDataString(dialpadKeys));
 
                 Logger.UpdateLogFile("DialPad DTMF Request: " + uriSendDialpadRequest);
 

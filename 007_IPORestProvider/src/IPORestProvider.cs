@@ -662,9 +662,13 @@ namespace IPORestProvider
             // No Conference related implementation for REST / AMS mode
         }
 
+        /// <summary>
+        /// The dial pad sends "#" escaped for a query string (Constants.Pound_Key); the IP Office
+        /// takes the key itself.
+        /// </summary>
         public void SendDialpadRequest(string sessionid, string dialpadKeys)
         {
-            Send("SendDialpadRequest", sessionid + " " + dialpadKeys, () => adapter.SendDTMFDigit(Connection(sessionid), dialpadKeys), "String_SendDTMFDigitsFailure");
+            Send("SendDialpadRequest", sessionid + " " + dialpadKeys, () => adapter.SendDTMFDigit(Connection(sessionid), Uri.UnescapeDataString(dialpadKeys)), "String_SendDTMFDigitsFailure");
         }
 
         public void GetCallSessionInformationList(string sessionid)
