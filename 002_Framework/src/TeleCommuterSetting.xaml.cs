@@ -114,21 +114,10 @@ namespace Framework
 
         private void AddPrepopulatedNumber(string type, string tagId)
         {
-            try
+            Tel number = myBootstrapper.ClientManager.ObtainMyPhoneNumber(PhoneNumberType.GetType(type));
+            if (!AddinURI.IsNullOrEmpty(number))
             {
-                Tel number = myBootstrapper.ClientManager.ObtainMyPhoneNumber(PhoneNumberType.GetType(type));
-                if (!AddinURI.IsNullOrEmpty(number))
-                {
-                    prepopulatedNumbers.Add(new StringTel(myLanguageManager.GetDisplayText(tagId), number));
-                }
-            }
-            catch (OutOfMemoryException)
-            {
-                throw;
-            }
-            catch (Exception ex)
-            {
-                Logger.Debug(LOGTAG + "No " + type + " number", ex);
+                prepopulatedNumbers.Add(new StringTel(myLanguageManager.GetDisplayText(tagId), number));
             }
         }
 

@@ -21,15 +21,10 @@ namespace LyncAddin
         private IImageStore myImageStore;
 
         /// <summary>
-        /// Only while the volume popup is open are slider changes the user's; the values the
-        /// helper puts on the slider itself are not sent.
+        /// Only while the volume popup is open are slider changes the user's; the volume put on
+        /// the slider here to show the device's is not sent back.
         /// </summary>
         private bool volumePopupOpen;
-
-        /// <summary>
-        /// A mute or unmute waits for the provider's answer; a second click meanwhile is ignored.
-        /// </summary>
-        private bool muteInProgress;
 
         public AudioControlsHelper(IBootstrapper bootstrapper)
         {
@@ -74,7 +69,8 @@ namespace LyncAddin
         }
 
         /// <summary>
-        /// The volume the user sets goes to the device at once (not while the speaker is muted).
+        /// The volume the user sets goes to the device at once (the audio settings hold it back
+        /// while the speaker is muted).
         /// </summary>
         public void PlayBackDeviceVolume_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
@@ -93,12 +89,11 @@ namespace LyncAddin
         public void speakerMuteButton_Click(object sender, RoutedEventArgs e)
         {
             AudioSetting audioSetting = CurrentAudioSetting;
-            Button speakerMuteButton = sender as Button;
-            if (audioSetting == null || speakerMuteButton == null || muteInProgress)
+            Button speakerMuteButton = (Button)sender;
+            if (audioSetting == null)
             {
                 return;
             }
-            muteInProgress = true;
             bool mute = !audioSetting.SpeakerMuted;
             Logger.Debug(LOGTAG + "speakerMuteButton_Click mute " + mute);
             BackgroundWorker worker = new BackgroundWorker();
@@ -115,11 +110,6 @@ namespace LyncAddin
             };
             worker.RunWorkerCompleted += delegate(object s, RunWorkerCompletedEventArgs args)
             {
-                muteInProgress = false;
-                if (args.Error != null)
-                {
-                    Logger.Debug(LOGTAG + "speakerMuteButton_Click Exception ", args.Error);
-                }
                 ShowSpeakerState(speakerMuteButton);
             };
             worker.RunWorkerAsync();
@@ -131,10 +121,7 @@ namespace LyncAddin
         /// </summary>
         public void CheckSpeakerMuteStatusOnPC(Button speakerMuteButton)
         {
-            if (!muteInProgress)
-            {
-                ShowSpeakerState(speakerMuteButton);
-            }
+            ShowSpeakerState(speakerMuteButton);
         }
 
         public void BuildSpeakerControlButton(Button speakerMuteButton, ToggleButton volumeControlButton)

@@ -195,8 +195,8 @@ namespace LyncAddin
         }
 
         /// <summary>
-        /// Raised while the bar itself moves to follow the conversation window, so that
-        /// CallControlBar_LocationChanged does not move that window back.
+        /// Raised while the code moves the bar (to follow the conversation window, or back into the
+        /// work area), so that CallControlBar_LocationChanged does not move that window meanwhile.
         /// </summary>
         private bool DraggingConversationWindow { get; set; }
 
@@ -205,16 +205,11 @@ namespace LyncAddin
         #region Window
 
         /// <summary>
-        /// Puts the idle pane on a bar that has none (or shows the outage while the provider is out
-        /// of service) and shows the bar.
+        /// Puts the idle pane on a bar that has none and shows the bar.
         /// </summary>
         public void CheckAndInitializeCallControlPane()
         {
-            if (!myConversationManager.ProviderInService)
-            {
-                updateCallControlPaneToIdleWithInfo("String_ProviderOutofService");
-            }
-            else if (!CallControlPane.Children.Contains(MultiCallButton))
+            if (!CallControlPane.Children.Contains(MultiCallButton))
             {
                 updateControlPaneToIdle();
             }
@@ -244,7 +239,6 @@ namespace LyncAddin
         {
             Logger.Debug(LOGTAG + "CloseCallControlBarWindow");
             myTimerUtility.StopTimers();
-            ClosePanePopups();
             myDialPadManager.CloseDialPad();
             if (myVideoWindow != null)
             {
@@ -268,13 +262,8 @@ namespace LyncAddin
                 // Closed by the user during the call: a held event must not open it again.
                 myConversation.XClickClosing = true;
                 myTimerUtility.StopPosMonitorTimer();
-                ClosePanePopups();
                 myDialPadManager.CloseDialPad();
-                if (myVideoWindow != null)
-                {
-                    myVideoWindow.Hide();
-                }
-                Hide();
+                HideBar();
             }
             else
             {
@@ -327,10 +316,6 @@ namespace LyncAddin
         /// </summary>
         private bool IsAnyChildWindowOpened()
         {
-            if (mocWindHandle == IntPtr.Zero || myConversation.ClientConversationWindowIsNull)
-            {
-                return false;
-            }
             return IsSendFileWindowOpened(mocWindHandle);
         }
 
@@ -363,7 +348,7 @@ namespace LyncAddin
         /// </summary>
         private void FollowConversationWindow()
         {
-            Matrix transform = TransformToDevice();
+            Matrix transform = PresentationSource.FromVisual(this).CompositionTarget.TransformToDevice;
             double left = myConversation.ClientConversationWindowLeft / transform.M11;
             double top = myConversation.ClientConversationWindowTop / transform.M22;
             double width = myConversation.ClientConversationWindowWidth / transform.M11;
@@ -394,19 +379,6 @@ namespace LyncAddin
             windowHelper.UpdateBlurWindow();
         }
 
-        /// <summary>
-        /// The screen's scaling; before the bar has a presentation source it counts as none.
-        /// </summary>
-        private Matrix TransformToDevice()
-        {
-            PresentationSource source = PresentationSource.FromVisual(this);
-            if (source != null && source.CompositionTarget != null)
-            {
-                return source.CompositionTarget.TransformToDevice;
-            }
-            return Matrix.Identity;
-        }
-
         private void HideBar()
         {
             if (myVideoWindow != null && myVideoWindow.IsVisible)
@@ -418,7 +390,7 @@ namespace LyncAddin
 
         private void UpdateToolTipPositionInXP(ToolTip toolTip, Border border)
         {
-            // On XP the tooltip is shifted by the bar's frame, as AddVideoCloseIcon does for its own.
+            // On XP the tooltip is shifted by the thickness of the bar's border.
             if (Utilities.CheckOSVersion().Equals("xp"))
             {
                 toolTip.HorizontalOffset = border.BorderThickness.Left;
@@ -463,7 +435,7 @@ namespace LyncAddin
             {
                 return;
             }
-            Matrix transform = TransformToDevice();
+            Matrix transform = PresentationSource.FromVisual(this).CompositionTarget.TransformToDevice;
             int left = (int)Math.Round(this.Left * transform.M11);
             int top = (int)Math.Round(this.Top * transform.M22);
             if (left != myConversation.ClientConversationWindowLeft || top != myConversation.ClientConversationWindowTop)
@@ -489,7 +461,7 @@ namespace LyncAddin
             {
                 return;
             }
-            Matrix transform = TransformToDevice();
+            Matrix transform = PresentationSource.FromVisual(this).CompositionTarget.TransformToDevice;
             double conversationWidth = myConversation.ClientConversationWindowWidth / transform.M11;
             double barHeight = myConversation.ClientConversationWindowHeight / transform.M22 + windowHelper.PaneOffset + VideoGrid.Height.Value;
             if (Math.Abs(e.NewSize.Width - conversationWidth) >= 1 || Math.Abs(e.NewSize.Height - barHeight) >= 1)
@@ -509,7 +481,7 @@ namespace LyncAddin
         public void HandleMakingCallState(string contactName, ConversationStateReasonText reason)
         {
             Logger.Debug(LOGTAG + "HandleMakingCallState " + contactName + " reason " + reason);
-            ClosePanePopups();
+            HideCallControlPopUps();
             CallControlPane.Children.Clear();
             double iconpos = 2;
             iconpos += CreateEndCallIcon(iconpos) + 8;
@@ -518,7 +490,7 @@ namespace LyncAddin
 
         public void updateCallControlPaneToConnected()
         {
-            ClosePanePopups();
+            HideCallControlPopUps();
             UpdateMidCallButtonsInConnectedState();
         }
 
@@ -554,9 +526,6 @@ namespace LyncAddin
         private double BuildIdlePane()
         {
             EndCallPane();
-            // The next call may try renegotiating its video again.
-            videoRenegotiationAttemptPerformed = false;
-
             double iconpos = 2;
             CallControlPane.Children.Add(MultiCallButton);
             Canvas.SetLeft(MultiCallButton, iconpos);
@@ -576,18 +545,10 @@ namespace LyncAddin
         /// </summary>
         private void EndCallPane()
         {
-            ClosePanePopups();
+            HideCallControlPopUps();
             myTimerUtility.StopCallTimers();
             myDialPadManager.CloseDialPad();
             CallControlPane.Children.Clear();
-        }
-
-        private void ClosePanePopups()
-        {
-            HideCallControlPopUps();
-            phoneNumberListPopup.IsOpen = false;
-            transferListPopup.IsOpen = false;
-            conferenceListPopup.IsOpen = false;
         }
 
         private void AddPaneText(string text, double leftPosition)
@@ -656,16 +617,10 @@ namespace LyncAddin
         }
 
         /// <summary>
-        /// The call ended a moment ago: the conversation window closes, unless an IM or a dialog of
-        /// the conversation has started meanwhile.
+        /// The call ended a moment ago: the conversation window and the bar close.
         /// </summary>
         public void closeWindowTimer_Tick()
         {
-            if (myConversation.CheckIMSession() || IsAnyChildWindowOpened())
-            {
-                updateControlPaneToIdle();
-                return;
-            }
             Logger.Debug(LOGTAG + "closeWindowTimer_Tick closes the conversation window");
             myConversation.CloseClientConversationWindow();
             CloseCallControlBarWindow();

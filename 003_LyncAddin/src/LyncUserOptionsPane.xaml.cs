@@ -569,10 +569,6 @@ namespace LyncAddin
         {
             HidePhoneNumberListButton();
             CloseContactCard();
-            if (selectedContact == null)
-            {
-                return;
-            }
             ContactDictionary contacts = new ContactDictionary();
             contacts.Add(selectedContact.SipUri, selectedContact);
             // The card takes its place from the Lync window's top left corner, in pixels.
