@@ -54,6 +54,9 @@ namespace LyncAddin
                 InitializeDuplicatePhoneNumbers();
                 MyContact = new LyncAddinContact(Myself.Contact, this);
                 AddContactToListAndDuplicateList(MyContact);
+                // The providers call from the user's work number and under the user's name.
+                Tel.MyNumber = AddinURI.IsNullOrEmpty(MyContact.WorkTelUri) ? Tel.EMPTY : MyContact.WorkTelUri;
+                MyBootstrapper.ConfigurationDataManager.MyClientName = MyContact.Name;
                 return true;
             }
             catch (OutOfMemoryException)

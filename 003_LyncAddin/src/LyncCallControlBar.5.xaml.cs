@@ -205,11 +205,16 @@ namespace LyncAddin
         #region Window
 
         /// <summary>
-        /// Puts the idle pane on a bar that has none and shows the bar.
+        /// Puts the idle pane on a bar that has none (or shows the outage while the provider is out
+        /// of service) and shows the bar.
         /// </summary>
         public void CheckAndInitializeCallControlPane()
         {
-            if (!CallControlPane.Children.Contains(MultiCallButton))
+            if (!myConversationManager.ProviderInService)
+            {
+                updateCallControlPaneToIdleWithInfo("String_ProviderOutofService");
+            }
+            else if (!CallControlPane.Children.Contains(MultiCallButton))
             {
                 updateControlPaneToIdle();
             }
@@ -526,6 +531,9 @@ namespace LyncAddin
         private double BuildIdlePane()
         {
             EndCallPane();
+            // The next call may try renegotiating its video again.
+            videoRenegotiationAttemptPerformed = false;
+
             double iconpos = 2;
             CallControlPane.Children.Add(MultiCallButton);
             Canvas.SetLeft(MultiCallButton, iconpos);

@@ -383,7 +383,8 @@ namespace LyncAddin
         /// </summary>
         private void ShowCallForwarding()
         {
-            if (!myConfigurationDataManager.EnableCFW)
+            // CallForwardingManager sets forwarding in the computer and phone modes only.
+            if (!myConfigurationDataManager.EnableCFW || currentMode.Equals("telecommuter"))
             {
                 CallForwardButton.Visibility = Visibility.Collapsed;
                 return;

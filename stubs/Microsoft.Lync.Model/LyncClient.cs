@@ -26,8 +26,8 @@ namespace Microsoft.Lync.Model
     }
 
     /// <summary>
-    /// The client: GetClient gives the one instance of the process, signed in as
-    /// sip:user@domain of the Windows account that runs it.
+    /// The client: GetClient gives the one instance of the process, signed in as the user the
+    /// contacts file names, else as sip:user@domain of the Windows account that runs it.
     /// </summary>
     public class LyncClient
     {
@@ -40,7 +40,7 @@ namespace Microsoft.Lync.Model
             ContactManager = new ContactManager();
             ConversationManager = new Conversation.ConversationManager();
             string domain = String.IsNullOrEmpty(Environment.UserDomainName) ? Environment.MachineName : Environment.UserDomainName;
-            Self = new Self(ContactManager.GetContactByUri(("sip:" + Environment.UserName + "@" + domain).ToLowerInvariant()));
+            Self = new Self(ContactManager.GetContactByUri(ContactManager.SelfUri ?? ("sip:" + Environment.UserName + "@" + domain).ToLowerInvariant()));
             State = ClientState.SignedIn;
         }
 

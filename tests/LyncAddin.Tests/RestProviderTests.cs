@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Framework;
@@ -30,6 +31,7 @@ namespace LyncAddin.Tests
         private readonly List<CallEventArgs> events = new List<CallEventArgs>();
         private readonly Mock<ICallForwardingManager> forwarding = new Mock<ICallForwardingManager>();
         private readonly Mock<IConversationManager> conversations = new Mock<IConversationManager>();
+        private readonly Mock<IBootstrapper> bootstrapper = new Mock<IBootstrapper>();
         private IProvider provider;
 
         public RestProviderTests()
@@ -50,10 +52,27 @@ namespace LyncAddin.Tests
         }
 
         [Fact]
-        public void EnablePutsTheLineInService()
+        public void SignedInUsersWorkNumberIsTheLine()
         {
-            Assert.True(Create(MyLine).Enable());
+            // The Lync client stand-in's signed-in user, read when the client is first asked for.
+            File.WriteAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lyncclient.contacts"),
+                new[] { "self sip:ann.lee@example.com|Ann Lee|tel:" + MyLine });
+            Tel.MyNumber = Tel.EMPTY;
+            Create(null);
+            Assert.True(new LyncAddinContactManager(bootstrapper.Object).Enable());
+            Assert.True(provider.Enable());
             Assert.True(provider.ProviderInService);
+            Assert.Equal("Ann Lee", bootstrapper.Object.ConfigurationDataManager.MyClientName);
+        }
+
+        [Fact]
+        public void CallToANumberWithoutDigitsFails()
+        {
+            Enabled();
+            // avaya-flare:call?tel:call-me; the failure's popup needs the WPF application, which isn't here.
+            Record.Exception(() => provider.MakeCall(Tel.MyNumber, new TelString("call-me")));
+            WaitForState("failed");
+            Assert.DoesNotContain(events, e => e.State == "connected");
         }
 
         [Fact]
@@ -148,9 +167,11 @@ namespace LyncAddin.Tests
 
         private IProvider Create(string myNumber)
         {
-            Tel.MyNumber = new TelURI("tel:" + myNumber);
+            if (myNumber != null)
+            {
+                Tel.MyNumber = new TelURI("tel:" + myNumber);
+            }
 
-            Mock<IBootstrapper> bootstrapper = new Mock<IBootstrapper>();
             ConfigurationDataManager configuration = new ConfigurationDataManager(bootstrapper.Object);
             configuration.Enable();
 

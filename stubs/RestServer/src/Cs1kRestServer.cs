@@ -275,7 +275,8 @@ namespace RestServer
             string location = null;
             lock (sync)
             {
-                Line line = uris.Count == 2 ? FindLine(uris[0]) : null;
+                // A called number without digits can't be routed.
+                Line line = uris.Count == 2 && uris[1].Length > 0 ? FindLine(uris[0]) : null;
                 if (line != null)
                 {
                     Session s = NewSession();

@@ -31,7 +31,14 @@ namespace RestServer
                     }
                     if (words.Length == 3 && words[0] == "ring")
                     {
-                        Console.WriteLine(server.RingLine(words[1], words[2]));
+                        try
+                        {
+                            Console.WriteLine(server.RingLine(words[1], words[2]));
+                        }
+                        catch (ArgumentException e)
+                        {
+                            Console.WriteLine(e.Message);
+                        }
                     }
                 }
                 // No console (started in the background): serve until killed.
