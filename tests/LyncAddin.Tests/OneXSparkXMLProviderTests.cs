@@ -133,7 +133,7 @@ namespace LyncAddin.Tests
         public void IncomingCallIsAlertingAndAnswered()
         {
             Enabled();
-            string session = server.RingUser(FarEnd, "Far End").ToString();
+            string session = server.RingUser(MyExtension, FarEnd, "Far End").ToString();
             CallEventArgs alerting = WaitForState("alerting", session);
             Assert.Equal(FarEnd, alerting.Calling.DiallableNumber);
             provider.AnswerCall(session);
@@ -191,20 +191,36 @@ namespace LyncAddin.Tests
         /// The call bar's conference (AddinConversationManager.JoinConference): an AddinConference
         /// around the two calls, given the provider's conference events as the call event handler
         /// passes them on, joins the leader and then the other call, which it hands to the leader.
-        /// Its StartConference asks the provider only once PreferredDeviceManager.Enable has marked
-        /// the provider enabled, which needs the WPF dispatcher; here the test asks.
+        /// Its StartConference, hold, resume and end ask the provider only once
+        /// PreferredDeviceManager.Enable has marked the provider enabled, which needs the WPF
+        /// dispatcher; here the test asks. Held and resumed, the leader shows it; the participant
+        /// dropped, its call ends; ended, the leader's call ends with it.
         /// </summary>
         [Fact]
-        public void ConferenceJoinsBothCalls()
+        public void ConferenceJoinedHeldResumedDroppedAndEnded()
         {
-            Mock<IConversation> leader = Conversation(Connected(), FarEnd);
-            Mock<IConversation> joining = Conversation(Call(OtherEnd), OtherEnd);
+            string first = Connected(), second = Call(OtherEnd);
+            Mock<IConversation> leader = Conversation(first, FarEnd);
+            Mock<IConversation> joining = Conversation(second, OtherEnd);
+            List<string> shown = new List<string>();
+            leader.Setup(c => c.HandleCallEvent(It.IsAny<CallEventArgs>())).Callback((CallEventArgs e) => { lock (shown) shown.Add(e.State); });
             bool handedOver = false;
             joining.Setup(c => c.HandleCallEvent(It.Is<CallEventArgs>(e => e.State == "disconnected"))).Callback(() => handedOver = true);
             conference = new AddinConference(bootstrapper.Object, leader.Object, joining.Object);
             provider.CreateConference();
             WaitUntil(() => handedOver, "the second call joined");
             leader.Verify(c => c.AddConferenceParticipant(joining.Object.Participants.Values.First()));
+
+            provider.HoldConference(conference.ConferenceId);
+            WaitUntil(() => Count(shown) == 1, "the conference held");
+            provider.UnholdConference(conference.ConferenceId);
+            WaitUntil(() => Count(shown) == 2, "the conference resumed");
+            provider.RemoveFromConference(second, conference.ConferenceId);
+            WaitForState("disconnected", second);
+            provider.EndConference(conference.ConferenceId, first);
+            WaitForState("disconnected", first);
+            WaitUntil(() => Count(shown) == 3, "the conference ended");
+            Assert.Equal(new[] { "held", "connected", "disconnected" }, shown);
         }
 
         /// <summary>

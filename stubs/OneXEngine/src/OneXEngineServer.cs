@@ -3,9 +3,9 @@
 // takes NUL-terminated XML requests (root element = message name, one child element per field)
 // and answers them as the provider's SparkXMLEventHandler expects: the handshake (register,
 // settings, audio devices, login against its user list), calls made and rung, hold, retrieve,
-// end, deny, dial pad digits, transfer, conference, microphone mute, device choice, volume and
-// speaker mute, and the extension's feature buttons (EC500, extend call); any other request is
-// answered with a failure status. Video is reported as not licensed. It sends ASCII only.
+// end, deny, dial pad digits, transfer, conferences (created, joined, held, resumed, a participant
+// dropped, ended), microphone mute, device choice, volume and speaker mute, and the extension's
+// feature buttons (EC500, extend call); any other request is answered with a failure status. Video is reported as not licensed. It sends ASCII only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,7 +46,8 @@ namespace OneXEngine
             new AudioDevice { Kind = "playback", Name = "Headset" },
             new AudioDevice { Kind = "microphone", Name = "Microphone", Preferred = true }
         };
-        private readonly HashSet<int> conferences = new HashSet<int>();
+        /// <summary>The conferences by id, each with the calls moved into it.</summary>
+        private readonly Dictionary<int, List<int>> conferences = new Dictionary<int, List<int>>();
         private readonly List<int> extendedCalls = new List<int>();
         private bool enableRingerDevice;
         private bool enableRingViaSecondDevice;
@@ -55,6 +56,7 @@ namespace OneXEngine
         private int nextClientId;
         private int nextConnectionId = 100;
         private bool registered;
+        private string loggedInUser;
         private volatile bool stopped;
 
         public OneXEngineServer(int port)
@@ -138,10 +140,15 @@ namespace OneXEngine
         }
 
         /// <summary>
-        /// Rings the logged-in user with a call from remoteAddress; returns its connection id.
+        /// Rings the user, who must be the one logged in, with a call from remoteAddress; returns
+        /// its connection id.
         /// </summary>
-        public int RingUser(string remoteAddress, string remoteUserName)
+        public int RingUser(string user, string remoteAddress, string remoteUserName)
         {
+            if (!registered || user != loggedInUser)
+            {
+                throw new ArgumentException("not logged in: " + user);
+            }
             int connectionId;
             lock (calls)
             {
@@ -304,6 +311,14 @@ namespace OneXEngine
                     break;
                 case "MoveSessionToConferenceRequest":
                     MoveToConference(request, requestId);
+                    break;
+                case "ConferenceHoldRequest":
+                case "ConferenceResumeRequest":
+                case "EndConferenceRequest":
+                    ConferenceAction(name, responseName, request, requestId);
+                    break;
+                case "DropParticipantRequest":
+                    DropParticipant(request, requestId);
                     break;
                 case "ASTFeatureInvocationRequest":
                     InvokeFeature(responseName, request, requestId);
@@ -487,7 +502,7 @@ namespace OneXEngine
             lock (calls)
             {
                 conferenceId = nextConnectionId++;
-                conferences.Add(conferenceId);
+                conferences[conferenceId] = new List<int>();
             }
             Send(Response("CreateConferenceResponse", requestId, 0, null, new XElement("conferenceId", conferenceId)));
             Send(new XElement("ConferenceCreatedEvent", new XElement("conferenceId", conferenceId)));
@@ -500,10 +515,70 @@ namespace OneXEngine
             bool moved;
             lock (calls)
             {
-                moved = conferences.Contains(conferenceId) && calls.ContainsKey(connectionId) && calls[connectionId].State != "ringing";
+                moved = conferences.ContainsKey(conferenceId) && calls.ContainsKey(connectionId) && calls[connectionId].State != "ringing";
+                if (moved && !conferences[conferenceId].Contains(connectionId))
+                {
+                    conferences[conferenceId].Add(connectionId);
+                }
             }
             Send(Response("MoveSessionToConferenceResponse", requestId, moved ? 0 : 1, moved ? null : "call or conference not found",
                 new XElement("connectionId", connectionId), new XElement("conferenceId", conferenceId)));
+        }
+
+        /// <summary>
+        /// Holds the calls of a conference (all talking), resumes them (all held), or ends the
+        /// conference and its calls.
+        /// </summary>
+        private void ConferenceAction(string name, string responseName, XElement request, int requestId)
+        {
+            int conferenceId = IntOf(request, "conferenceId");
+            string needed = name == "ConferenceHoldRequest" ? "talking" : name == "ConferenceResumeRequest" ? "held" : null;
+            List<int> members;
+            bool done;
+            lock (calls)
+            {
+                done = conferences.TryGetValue(conferenceId, out members)
+                    && (needed == null || (members.Count > 0 && members.All(id => calls[id].State == needed)));
+                if (done && needed != null)
+                {
+                    members.ForEach(id => calls[id].State = needed == "talking" ? "held" : "talking");
+                }
+                else if (done)
+                {
+                    conferences.Remove(conferenceId);
+                }
+            }
+            XElement id = new XElement("conferenceId", conferenceId);
+            Send(Response(responseName, requestId, done ? 0 : 1, done ? null : "conference not found", id));
+            if (!done)
+            {
+                return;
+            }
+            if (needed == null)
+            {
+                members.ForEach(EndCall);
+            }
+            Send(new XElement(needed == "talking" ? "ConferenceHeldEvent" : needed == "held" ? "ConferenceResumedEvent" : "ConferenceEndedEvent", id));
+        }
+
+        /// <summary>
+        /// A participant dropped from a conference: that call ends.
+        /// </summary>
+        private void DropParticipant(XElement request, int requestId)
+        {
+            int connectionId = IntOf(request, "connectionId");
+            int conferenceId = IntOf(request, "conferenceId");
+            bool member;
+            lock (calls)
+            {
+                member = conferences.ContainsKey(conferenceId) && conferences[conferenceId].Contains(connectionId);
+            }
+            Send(Response("DropParticipantResponse", requestId, member ? 0 : 1, member ? null : "not in the conference",
+                new XElement("connectionId", connectionId), new XElement("conferenceId", conferenceId)));
+            if (member)
+            {
+                EndCall(connectionId);
+            }
         }
 
         /// <summary>
@@ -563,6 +638,7 @@ namespace OneXEngine
                 return;
             }
             registered = true;
+            loggedInUser = account;
             Send(Response("LoginResponse", requestId, 0, null));
             Send(new XElement("LoginStatusEvent", new XElement("registered", "true"), new XElement("statusCode", 0)));
             SendFeatures();
@@ -667,6 +743,10 @@ namespace OneXEngine
             lock (calls)
             {
                 calls.Remove(connectionId);
+                foreach (List<int> members in conferences.Values)
+                {
+                    members.Remove(connectionId);
+                }
             }
             Send(new XElement("SessionEndedEvent", new XElement("connectionId", connectionId)));
         }

@@ -5,7 +5,8 @@
 // server's users are the lines of onexcengine.settings beside it: "Name=Value" for a setting
 // (SipUserAccount, SipUserPassword, SipProxyServerList, ...), "user Extension=Password" for a
 // user who may log in and "feature Name=on|off" for a feature button of the extension (ec500,
-// extnd-call). Settings the add-in changes are written back to that file.
+// extnd-call). Settings the add-in changes are written back to that file. On standard input,
+// "ring <user> <from> [name]" rings the logged-in user with a call from <from>, "quit" stops it.
 using System;
 using System.IO;
 using System.Linq;
@@ -63,11 +64,41 @@ namespace OneXEngine
                 return 1;
             }
             Console.WriteLine("OneXEngine: listening on 127.0.0.1:" + port + " (" + string.Join(" ", args) + ")");
+            new Thread(() => ReadCommands(server, shutdown)) { IsBackground = true }.Start();
             shutdown.WaitOne();
             // Let the ShutdownResponse reach the add-in before the socket goes.
             Thread.Sleep(500);
             server.Stop();
             return 0;
+        }
+
+        /// <summary>
+        /// Without a console (started by the add-in from a window) there are no commands and the
+        /// engine runs until the ShutdownRequest.
+        /// </summary>
+        private static void ReadCommands(OneXEngineServer server, ManualResetEvent shutdown)
+        {
+            string command;
+            while ((command = Console.ReadLine()) != null)
+            {
+                string[] words = command.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 1 && words[0] == "quit")
+                {
+                    shutdown.Set();
+                    return;
+                }
+                if (words.Length >= 3 && words[0] == "ring")
+                {
+                    try
+                    {
+                        Console.WriteLine(server.RingUser(words[1], words[2], string.Join(" ", words.Skip(3))));
+                    }
+                    catch (ArgumentException ex)
+                    {
+                        Console.WriteLine(ex.Message);
+                    }
+                }
+            }
         }
 
         private static int ReadPort()
