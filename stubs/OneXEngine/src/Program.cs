@@ -69,6 +69,8 @@ namespace OneXEngine
             // Let the ShutdownResponse reach the add-in before the socket goes.
             Thread.Sleep(500);
             server.Stop();
+            // Under Mono a thread still waiting for a console line would keep the process.
+            Environment.Exit(0);
             return 0;
         }
 
