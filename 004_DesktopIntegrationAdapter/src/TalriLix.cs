@@ -1553,7 +1553,7 @@ namespace DesktopIntegration.Adapter
                 doc.LoadXml(responseBuffer);
                 deserializer = new Deserilizer();
                 object callLogResponse = deserializer.Deserlize("SendStoredCallLogResponse", doc.InnerXml);
-                foreach (callLogEntry entry in ((SendStoredCallLogResponse)callLogResponse).@return)
+                foreach (callLogEntry entry in ((SendStoredCallLogResponse)callLogResponse).@return ?? new callLogEntry[0])
                 {
                     callLogs.Add(entry);
                 }
@@ -2865,7 +2865,7 @@ namespace DesktopIntegration.Adapter
                     OnexPServicesWrapper.Deserilizer deserialize = new OnexPServicesWrapper.Deserilizer();
                     object contactGroups = deserialize.Deserlize("directoryGroupSearchResponse", responseBuffer);
                     OnexPServicesWrapper.directoryGroupSearchResponse groupSearchResponse = (OnexPServicesWrapper.directoryGroupSearchResponse)contactGroups;
-                    foreach (OnexPServicesWrapper.directoryContactGroup group in groupSearchResponse.list)
+                    foreach (OnexPServicesWrapper.directoryContactGroup group in groupSearchResponse.list ?? new OnexPServicesWrapper.directoryContactGroup[0])
                     {
                         groups.Add(group);
                     }

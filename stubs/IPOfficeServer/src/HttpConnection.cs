@@ -1,6 +1,6 @@
 // Part of the stand-in for the IP Office server (see IpoServer.cs): one accepted TCP connection.
 // It reads an HTTP request (request line, headers, a body of Content-Length bytes), answers it in
-// HTTP/1.0 without Content-Length and closes, as the server answers the adapter; or, on a WebSocket
+// HTTP/1.0 without Content-Length (a photo with it) and closes, as the server answers the adapter; or, on a WebSocket
 // upgrade, takes the connection over as the event channel (RFC 6455 frames: unmasked text frames
 // out, masked frames in, close and ping answered).
 namespace IPOfficeServer
@@ -8,6 +8,7 @@ namespace IPOfficeServer
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using System.Net.Sockets;
     using System.Security.Cryptography;
     using System.Text;
@@ -30,6 +31,8 @@ namespace IPOfficeServer
 
         /// <summary>Path without the query, trimmed ("%20" from a trailing blank included).</summary>
         public string Path { get; private set; }
+
+        public string Query { get; private set; }
 
         public Dictionary<string, string> Headers { get; private set; }
 
@@ -57,6 +60,7 @@ namespace IPOfficeServer
             string target = parts.Length > 1 ? Uri.UnescapeDataString(parts[1]) : "/";
             int question = target.IndexOf('?');
             Path = (question < 0 ? target : target.Substring(0, question)).Trim().TrimEnd('/');
+            Query = question < 0 ? string.Empty : target.Substring(question + 1);
             string line;
             while (!string.IsNullOrEmpty(line = ReadLine()))
             {
@@ -89,19 +93,36 @@ namespace IPOfficeServer
             return Headers.TryGetValue(name, out value) ? value : string.Empty;
         }
 
+        /// <summary>The value of the query parameter, or null.</summary>
+        public string QueryValue(string name)
+        {
+            string pair = Query.Split('&').FirstOrDefault(p => p.StartsWith(name + "=", StringComparison.Ordinal));
+            return pair == null ? null : pair.Substring(name.Length + 1);
+        }
+
         /// <summary>Answers and closes: the body, if any, ends with the connection.</summary>
         public void Respond(int status, string reason, string body)
         {
+            Respond(status, reason, string.IsNullOrEmpty(body) ? null : "application/xml; charset=utf-8", Encoding.UTF8.GetBytes(body ?? string.Empty), false);
+        }
+
+        /// <summary>Answers with the bytes of that type and closes; with their Content-Length when asked (a photo).</summary>
+        public void Respond(int status, string reason, string contentType, byte[] body, bool withLength)
+        {
             StringBuilder head = new StringBuilder();
             head.Append("HTTP/1.0 ").Append(status).Append(' ').Append(reason).Append("\r\n");
-            if (!string.IsNullOrEmpty(body))
+            if (contentType != null)
             {
-                head.Append("Content-Type: application/xml; charset=utf-8\r\n");
+                head.Append("Content-Type: ").Append(contentType).Append("\r\n");
+            }
+            if (withLength)
+            {
+                head.Append("Content-Length: ").Append(body.Length).Append("\r\n");
             }
             head.Append("Connection: close\r\n\r\n");
             try
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(head + (body ?? string.Empty));
+                byte[] bytes = Encoding.UTF8.GetBytes(head.ToString()).Concat(body).ToArray();
                 stream.Write(bytes, 0, bytes.Length);
                 stream.Flush();
             }

@@ -2,11 +2,16 @@
 // WebSocketService.cs) logs in to and drives: HTTP under /inyama/service with the ClientSessionId
 // header and XML bodies, and the event channel, a WebSocket at the login's subscriptionUrl that
 // carries one XML document per message. It serves what the adapter sends: login (user and
-// password checked), heartbeat, logout, make call (originated, delivered, established), answer,
-// hold, retrieve, clear, DTMF, deflect, transfer, conference, microphone mute and forwarding, and
-// the switch going out of service and back.
-// Users, calls and forwards live in memory. A called number that is not a user here answers after
-// AnswerDelayMs; RingUser rings a user from outside.
+// password checked), heartbeat, logout, make call (originated, delivered, established), proxy make
+// call (the user's extension is rung from the target), answer, hold, retrieve, alternate,
+// consultation, clear, DTMF, single-step transfer, deflect, transfer, park and pickup, recording,
+// conference (lock, drop a participant, clear), microphone mute, forwarding, do not disturb, device
+// snapshot, voicemail (snapshot, play and its controls, delete), call log, directory (users and
+// personal contacts and groups, Outlook upload, photos), presence, IMs, and the switch going out of
+// service and back.
+// Users and what each keeps (forwards, presence, DND, voicemail box, call log, personal entries,
+// photo), calls and parked calls live in memory. A called number that is not a user here answers
+// after AnswerDelayMs; RingUser rings a user from outside, LeaveVoiceMail leaves a message.
 namespace IPOfficeServer
 {
     using System;
@@ -14,6 +19,7 @@ namespace IPOfficeServer
     using System.Linq;
     using System.Net;
     using System.Net.Sockets;
+    using System.Text;
     using System.Threading;
     using System.Xml.Linq;
 
@@ -22,6 +28,8 @@ namespace IPOfficeServer
         private const string ServicePath = "/inyama/service";
         private static readonly XNamespace Csta = "http://www.ecma-international.org/standards/ecma-323/csta/ed4";
         private static readonly XNamespace OpenApi = "http://openapi.common.galdevia.com/";
+        // The namespace the adapter's presence documents (npm.cs, presenceStates.cs) are in.
+        private static readonly XNamespace PresenceApi = "http://openapi.common.avaya.com/";
         private static readonly string[] ForwardingTypes = { "forwardImmediate", "forwardBusy", "forwardNoAns" };
 
         private readonly object sync = new object();
@@ -29,6 +37,7 @@ namespace IPOfficeServer
         private readonly Dictionary<string, User> usersByName = new Dictionary<string, User>();
         private readonly Dictionary<string, Session> sessionsById = new Dictionary<string, Session>();
         private readonly Dictionary<string, Call> callsById = new Dictionary<string, Call>();
+        private readonly Dictionary<string, string> parkedCallsBySlot = new Dictionary<string, string>();
         private readonly List<Timer> answerTimers = new List<Timer>();
         private volatile bool running;
         private int nextId = 1000;
@@ -89,12 +98,30 @@ namespace IPOfficeServer
         {
             lock (sync)
             {
+                return Ring(extension, from);
+            }
+        }
+
+        /// <summary>Leaves a message from the number in the voicemail box of the extension.</summary>
+        public void LeaveVoiceMail(string extension, string from)
+        {
+            lock (sync)
+            {
                 User user = UserByExtension(extension);
-                Call call = NewCall(from, extension);
-                call.Parties.Add(new Party { Device = from, State = "connected" });
-                call.Parties.Add(new Party { Device = extension, User = user, State = "alerting" });
-                NotifyAll(call, p => CallEvent("DeliveredEvent", "connection", call, p, "newCall", true));
-                return call.Id;
+                VoiceMessage message = new VoiceMessage { Id = nextId++, From = from };
+                user.VoiceMail.Add(message);
+                SendToUser(user, CstaElement("AVMNewMessageEvent", MessageElement(message)));
+            }
+        }
+
+        /// <summary>Gives the user the photo the directory serves for them; every session is told.</summary>
+        public void SetPhoto(string name, string contentType, byte[] data)
+        {
+            lock (sync)
+            {
+                usersByName[name].Photo = data;
+                usersByName[name].PhotoType = contentType;
+                SendToAll(Prefixed(OpenApi, "ns2", "PhotoChangedEvent", new XElement("jid", name)));
             }
         }
 
@@ -126,10 +153,7 @@ namespace IPOfficeServer
         {
             lock (sync)
             {
-                foreach (Session session in sessionsById.Values.ToList())
-                {
-                    SendToSession(session, CstaElement(inService ? "BackInServiceEvent" : "OutOfServiceEvent"));
-                }
+                SendToAll(CstaElement(inService ? "BackInServiceEvent" : "OutOfServiceEvent"));
             }
         }
 
@@ -174,6 +198,11 @@ namespace IPOfficeServer
                 {
                     reply = Dispatch(connection);
                 }
+                if (reply.Data != null)
+                {
+                    connection.Respond(reply.Status, reply.Reason, reply.ContentType, reply.Data, true);
+                    return;
+                }
                 connection.Respond(reply.Status, reply.Reason, reply.Body == null ? null : new XDeclaration("1.0", "UTF-8", "yes") + reply.Body);
             }
             catch (Exception ex)
@@ -212,18 +241,44 @@ namespace IPOfficeServer
                     return Ok();
                 case "POST /callcontrol/makecall":
                     return MakeCall(user, Value(body, "calledDirectoryNumber"));
+                case "POST /callcontrol/proxymakecall":
+                    Ring(Value(body, "calledDirectoryNumber"), Value(body, "callingDevice"));
+                    return Ok();
                 case "POST /callcontrol/answercall":
                     return ChangeOwnParty(user, CallId(body, "callToBeAnswered"), "alerting", "connected", "EstablishedEvent", "establishedConnection", true);
                 case "POST /callcontrol/holdcall":
                     return ChangeOwnParty(user, CallId(body, "callToBeHeld"), "connected", "hold", "HeldEvent", "heldConnection", false);
                 case "POST /callcontrol/retrievecall":
                     return ChangeOwnParty(user, CallId(body, "callToBeRetrieved"), "hold", "connected", "RetrievedEvent", "retrievedConnection", false);
+                case "POST /callcontrol/alternatecall":
+                    return Then(ChangeOwnParty(user, CallId(body, "activeCall"), "connected", "hold", "HeldEvent", "heldConnection", false),
+                        () => ChangeOwnParty(user, CallId(body, "heldCall"), "hold", "connected", "RetrievedEvent", "retrievedConnection", false));
+                case "POST /callcontrol/consultationcall":
+                    return Then(ChangeOwnParty(user, CallId(body, "existingCall"), "connected", "hold", "HeldEvent", "heldConnection", false),
+                        () => MakeCall(user, Value(body, "consultedDevice")));
                 case "POST /callcontrol/clearconnection":
-                    return ClearConnection(user, CallId(body, "connectionToBeCleared"));
+                    // Dropping a conference participant names its device, and the conference call in the correlator data.
+                    return Value(body, "reason") == "conference"
+                        ? DropParticipant(Hex(Value(body, "correlatorData")), CallId(body, "connectionToBeCleared"))
+                        : ClearConnection(user, CallId(body, "connectionToBeCleared"));
+                case "POST /callcontrol/clearcall":
+                    return EndCall(CallId(body, "callToBeCleared"), "normalClearing");
                 case "POST /callcontrol/generatedtmf":
                     return GenerateDigits(user, CallId(body, "connectionToSendDigits"), Value(body, "charactersToSend"));
+                case "POST /callcontrol/singlesteptransfercall":
+                    return Redirect(user, CallId(body, "activeCall"), "connected", Value(body, "transferredTo"), "singleStepTransfer");
                 case "POST /callcontrol/deflectcall":
-                    return Deflect(user, CallId(body, "callToBeDiverted"), Value(body, "newDestination"));
+                    return Redirect(user, CallId(body, "callToBeDiverted"), "alerting", Value(body, "newDestination"), "redirected");
+                case "POST /callcontrol/parkcall":
+                    return Park(user, CallId(body, "parking"), Value(body, "parkTo"));
+                case "POST /callcontrol/directedpickupcall":
+                    return PickUp(user, CallId(body, "callToBePickedUp"));
+                case "POST /callcontrol/lockconference":
+                    return LockConference(FindCall(Value(body, "confUniqueId")), Value(body, "isConfLocked") == "true");
+                case "POST /callcontrol/recordcall":
+                    return Record(user, CallId(body, "connection"), true);
+                case "POST /callcontrol/stoprecordcall":
+                    return Record(user, CallId(body, "connection"), false);
                 case "POST /callcontrol/transfercall":
                     return Transfer(user, CallId(body, "heldCall"), CallId(body, "activeCall"));
                 case "POST /callcontrol/conferencecall":
@@ -238,6 +293,65 @@ namespace IPOfficeServer
                             new XElement(Csta + "forwardDN", user.Forwards[t].To))))).ToString());
                 case "POST /logicaldevice/setforwarding":
                     return SetForwarding(user, Value(body, "forwardingType") ?? ForwardingTypes[0], Value(body, "activateForward") == "true", Value(body, "forwardDN"));
+                case "POST /logicaldevice/setdonotdisturb":
+                    user.DoNotDisturb = Value(body, "doNotDisturbOn") == "true";
+                    SendToUser(user, CstaElement("DoNotDisturbEvent", new XElement(Csta + "doNotDisturbOn", Bool(user.DoNotDisturb))));
+                    return Ok();
+                case "GET /snapshot":
+                    SendToSession(session, CstaElement("SnapshotDeviceData", callsById.Values.SelectMany(c => c.Parties.Where(p => p.User == user).Select(p =>
+                        new XElement(Csta + "snapshotDeviceResponseInfo", Connection("connectionIdentifier", c.Id), new XElement(Csta + "localConnectionState", p.State))))));
+                    return Ok();
+                case "POST /voicemail/getmessages":
+                    SendToSession(session, CstaElement("AVMSnapshotEvent", user.VoiceMail.Select(MessageElement)));
+                    return Ok();
+                case "POST /voicemail/playmessage":
+                    return PlayMessage(user, body, true, false);
+                case "POST /voicemail/suspendmessage":
+                case "POST /voicemail/resumemessage":
+                case "POST /voicemail/repositionmessage":
+                    return PlayMessage(user, body, false, false);
+                case "POST /voicemail/stopmessage":
+                    return PlayMessage(user, body, false, true);
+                case "POST /voicemail/deletemessage":
+                    return user.VoiceMail.RemoveAll(m => m.Id.ToString() == Value(body, "message")) > 0 ? Ok() : NotFound();
+                case "GET /calllog":
+                    return Xml(CstaElement("SendStoredCallLogResponse", user.CallLog.Select(id => new XElement("return", new XElement("id", id)))));
+                case "DELETE /calllog":
+                    List<string> deleted = body.Descendants().Where(e => e.Name.LocalName == "entryIdList").Select(e => e.Value).ToList();
+                    user.CallLog.RemoveAll(id => deleted.Contains(id.ToString()));
+                    return Ok();
+                case "GET /directory":
+                    return Xml(Prefixed(OpenApi, "ns2", "directorySearchResponse",
+                        usersByName.Values.OrderBy(u => u.Name).Select(u => new XElement("list", new XElement("id", u.Name), new XElement("personalId", string.Empty))),
+                        user.Contacts.Values.Select(c => new XElement("list", c.Elements()))));
+                case "PUT /directory/personal":
+                case "POST /directory/personal":
+                case "DELETE /directory/personal":
+                    return ChangePersonal(user, user.Contacts, "personalId", request.Method, body, request.QueryValue("personalID"));
+                case "GET /directory/personalgroup":
+                    return Xml(Prefixed(OpenApi, "ns2", "directoryGroupSearchResponse", user.Groups.Values.Select(g => new XElement("list", g.Elements()))));
+                case "PUT /directory/personalgroup":
+                case "POST /directory/personalgroup":
+                case "DELETE /directory/personalgroup":
+                    return ChangePersonal(user, user.Groups, "id", request.Method, body, null);
+                case "POST /directory/outlook":
+                    user.OutlookContacts = body;
+                    SendToUser(user, Prefixed(OpenApi, "ns2", "directoryEvent"));
+                    return Ok();
+                case "GET /directory/photo":
+                    User owner;
+                    return usersByName.TryGetValue(request.QueryValue("jid") ?? string.Empty, out owner) && owner.Photo != null
+                        ? new Reply(200, "OK", null) { Data = owner.Photo, ContentType = owner.PhotoType } : NotFound();
+                case "GET /presence":
+                    string jids = request.QueryValue("jids");
+                    return new Reply(202, "Accepted", PresenceDocument(jids == null ? new[] { user } : jids.Split(',').Where(usersByName.ContainsKey).Select(j => usersByName[j])).ToString());
+                case "POST /presence":
+                    user.PresenceMode = Value(body, "mode") ?? user.PresenceMode;
+                    user.PresenceStatus = Value(body, "status") ?? string.Empty;
+                    SendToAll(PresenceDocument(new[] { user }));
+                    return new Reply(202, "Accepted", null);
+                case "POST /im":
+                    return SendInstantMessage(user, body);
                 default:
                     return new Reply(404, "Not Found", null);
             }
@@ -285,6 +399,16 @@ namespace IPOfficeServer
             {
                 session.Channels.Remove(connection);
             }
+        }
+
+        private string Ring(string extension, string from)
+        {
+            User user = UserByExtension(extension);
+            Call call = NewCall(from, extension);
+            call.Parties.Add(new Party { Device = from, User = UserByExtension(from), State = "connected" });
+            call.Parties.Add(new Party { Device = extension, User = user, State = "alerting" });
+            NotifyAll(call, p => CallEvent("DeliveredEvent", "connection", call, p, "newCall", true));
+            return call.Id;
         }
 
         private Reply MakeCall(User user, string called)
@@ -358,8 +482,8 @@ namespace IPOfficeServer
 
         private Reply EndCall(string callId, string cause)
         {
-            Call call;
-            if (callId == null || !callsById.TryGetValue(callId, out call))
+            Call call = FindCall(callId);
+            if (call == null)
             {
                 return new Reply(404, "Not Found", null);
             }
@@ -371,7 +495,7 @@ namespace IPOfficeServer
             return Ok();
         }
 
-        /// <summary>Takes the party out of the call: it is told the call is cleared.</summary>
+        /// <summary>Takes the party out of the call: it is told the call is cleared and gets a call log entry.</summary>
         private void LeaveCall(Call call, Party party, string cause)
         {
             call.Parties.Remove(party);
@@ -379,7 +503,23 @@ namespace IPOfficeServer
             if (party.User != null)
             {
                 SendToUser(party.User, CallEvent("ConnectionClearedEvent", "droppedConnection", call, party, cause, false));
+                uint entryId = (uint)nextId++;
+                party.User.CallLog.Add(entryId);
+                SendToUser(party.User, CstaElement("CallLogEvent", new XElement("entry", new XElement("id", entryId))));
             }
+        }
+
+        /// <summary>Takes the device out of the conference call.</summary>
+        private Reply DropParticipant(string callId, string device)
+        {
+            Call call = FindCall(callId);
+            Party party = call == null ? null : call.Parties.FirstOrDefault(p => p.Device == device);
+            if (party == null)
+            {
+                return NotFound();
+            }
+            LeaveCall(call, party, "conference");
+            return Ok();
         }
 
         private Reply GenerateDigits(User user, string callId, string digits)
@@ -394,20 +534,20 @@ namespace IPOfficeServer
             return Ok();
         }
 
-        /// <summary>Sends the user's alerting call on to another number.</summary>
-        private Reply Deflect(User user, string callId, string destination)
+        /// <summary>Single-step transfer (from a connected party) and deflect (from an alerting one).</summary>
+        private Reply Redirect(User user, string callId, string from, string destination, string cause)
         {
             Call call;
             Party party = OwnParty(user, callId, out call);
-            if (party == null || party.State != "alerting" || string.IsNullOrEmpty(destination))
+            if (party == null || party.State != from || string.IsNullOrEmpty(destination))
             {
                 return new Reply(404, "Not Found", null);
             }
-            LeaveCall(call, party, "redirected");
+            LeaveCall(call, party, cause);
             Party next = new Party { Device = destination, User = UserByExtension(destination), State = "alerting" };
             call.Parties.Add(next);
             call.Called = destination;
-            NotifyAll(call, p => CallEvent("DeliveredEvent", "connection", call, p, "redirected", true));
+            NotifyAll(call, p => CallEvent("DeliveredEvent", "connection", call, p, cause, true));
             if (next.User == null)
             {
                 AnswerLater(call, next);
@@ -438,7 +578,7 @@ namespace IPOfficeServer
             Call held, active;
             Party heldParty = OwnParty(user, heldCallId, out held);
             Party activeParty = OwnParty(user, activeCallId, out active);
-            if (heldParty == null || activeParty == null || held == active || heldParty.State != "hold")
+            if (heldParty == null || activeParty == null || held == active || heldParty.State != "hold" || active.Locked)
             {
                 return new Reply(404, "Not Found", null);
             }
@@ -467,14 +607,128 @@ namespace IPOfficeServer
             return Ok();
         }
 
+        /// <summary>Parks the user's connected call in the slot: their party waits there, queued, until it is picked up.</summary>
+        private Reply Park(User user, string callId, string slot)
+        {
+            if (string.IsNullOrEmpty(slot) || parkedCallsBySlot.ContainsKey(slot))
+            {
+                return NotFound();
+            }
+            Reply reply = ChangeOwnParty(user, callId, "connected", "queued", "QueuedEvent", "queuedConnection", true);
+            if (reply.Status == 200)
+            {
+                parkedCallsBySlot[slot] = callId;
+            }
+            return reply;
+        }
+
+        /// <summary>Picks the call parked in the slot up: the user is connected in place of the party that parked it.</summary>
+        private Reply PickUp(User user, string slot)
+        {
+            string callId;
+            Call call = slot != null && parkedCallsBySlot.TryGetValue(slot, out callId) ? FindCall(callId) : null;
+            if (call == null)
+            {
+                return NotFound();
+            }
+            parkedCallsBySlot.Remove(slot);
+            Party party = call.Parties.First(p => p.State == "queued");
+            if (party.User != user)
+            {
+                LeaveCall(call, party, "normalClearing");
+                party = new Party { Device = user.Extension, User = user };
+                call.Parties.Add(party);
+            }
+            party.State = "connected";
+            NotifyAll(call, p => CallEvent("EstablishedEvent", "establishedConnection", call, p, null, true));
+            return Ok();
+        }
+
+        private Reply LockConference(Call call, bool locked)
+        {
+            if (call == null)
+            {
+                return NotFound();
+            }
+            call.Locked = locked;
+            NotifyAll(call, p => Prefixed(OpenApi, "ns2", "ConferenceLockedEvent", new XElement("confUniqueId", call.Id), new XElement("isConfLocked", Bool(locked))));
+            return Ok();
+        }
+
+        /// <summary>Starts or stops recording the user's call; every party is told.</summary>
+        private Reply Record(User user, string callId, bool start)
+        {
+            Call call;
+            if (OwnParty(user, callId, out call) == null || call.Recording == start)
+            {
+                return NotFound();
+            }
+            call.Recording = start;
+            NotifyAll(call, p => CstaElement(start ? "ARSRecordCallStartedEvent" : "ARSRecordCallStoppedEvent", new XElement("connection", new XElement(Csta + "callID", call.Id))));
+            return Ok();
+        }
+
+        /// <summary>Starts, steers or stops playing a message of the user's box on a connection; the user is told its state changed.</summary>
+        private Reply PlayMessage(User user, XElement body, bool start, bool stop)
+        {
+            VoiceMessage message = user.VoiceMail.FirstOrDefault(m => m.Id.ToString() == Value(body, "message"));
+            string connection = CallId(body, "connection");
+            if (message == null || connection == null || (!start && message.PlayingOn != connection))
+            {
+                return NotFound();
+            }
+            message.PlayingOn = stop ? null : connection;
+            SendToUser(user, CstaElement("AVMMessageStateChangedEvent", MessageElement(message)));
+            return Ok();
+        }
+
+        /// <summary>Adds (PUT, given a new key), changes (POST) or deletes one of the user's personal contacts or groups.</summary>
+        private Reply ChangePersonal(User user, Dictionary<string, XElement> entries, string keyName, string method, XElement body, string key)
+        {
+            key = method == "PUT" ? (nextId++).ToString() : key ?? Value(body, keyName);
+            if (method != "PUT" && (key == null || !entries.ContainsKey(key)))
+            {
+                return NotFound();
+            }
+            if (method == "DELETE")
+            {
+                entries.Remove(key);
+            }
+            else
+            {
+                XElement entry = new XElement(body);
+                entry.SetElementValue(keyName, key);
+                entries[key] = entry;
+            }
+            SendToUser(user, Prefixed(OpenApi, "ns2", "directoryEvent"));
+            return Ok();
+        }
+
+        /// <summary>Delivers the IM to its addressee's sessions, from the sender.</summary>
+        private Reply SendInstantMessage(User user, XElement body)
+        {
+            User to;
+            XElement im = body.Elements().FirstOrDefault(e => e.Name.LocalName == "im");
+            if (im == null || !usersByName.TryGetValue(Value(im, "to") ?? string.Empty, out to))
+            {
+                return NotFound();
+            }
+            im = new XElement(im);
+            im.SetElementValue("from", user.Name);
+            SendToUser(to, Prefixed(OpenApi, "ns2", "IMToReceiveEvent", im));
+            return Ok();
+        }
+
         private Party OwnParty(User user, string callId, out Call call)
         {
-            call = null;
-            if (callId == null || !callsById.TryGetValue(callId, out call))
-            {
-                return null;
-            }
-            return call.Parties.FirstOrDefault(p => p.User == user);
+            call = FindCall(callId);
+            return call == null ? null : call.Parties.FirstOrDefault(p => p.User == user);
+        }
+
+        private Call FindCall(string callId)
+        {
+            Call call;
+            return callId != null && callsById.TryGetValue(callId, out call) ? call : null;
         }
 
         private Call NewCall(string calling, string called)
@@ -501,6 +755,14 @@ namespace IPOfficeServer
         private void SendToUser(User user, XElement cstaEvent)
         {
             foreach (Session session in sessionsById.Values.Where(s => s.User == user).ToList())
+            {
+                SendToSession(session, cstaEvent);
+            }
+        }
+
+        private void SendToAll(XElement cstaEvent)
+        {
+            foreach (Session session in sessionsById.Values.ToList())
             {
                 SendToSession(session, cstaEvent);
             }
@@ -534,7 +796,24 @@ namespace IPOfficeServer
         /// <summary>A CSTA element with its namespace declared on itself, as each event carries it.</summary>
         private static XElement CstaElement(string name, params object[] content)
         {
-            return new XElement(Csta + name, new XAttribute(XNamespace.Xmlns + "csta", Csta.NamespaceName), content);
+            return Prefixed(Csta, "csta", name, content);
+        }
+
+        /// <summary>An element with its namespace declared on itself under the prefix (the adapter reads event names after one).</summary>
+        private static XElement Prefixed(XNamespace ns, string prefix, string name, params object[] content)
+        {
+            return new XElement(ns + name, new XAttribute(XNamespace.Xmlns + prefix, ns.NamespaceName), content);
+        }
+
+        private static XElement MessageElement(VoiceMessage message)
+        {
+            return new XElement("message", new XElement("id", message.Id), new XElement("from", message.From));
+        }
+
+        private static XElement PresenceDocument(IEnumerable<User> users)
+        {
+            return Prefixed(PresenceApi, "ns3", "presenceStates", users.Select(u => new XElement("presenceState", new XElement("jid", u.Name),
+                new XElement("status", u.PresenceStatus), new XElement("type", "available"), new XElement("mode", u.PresenceMode))));
         }
 
         private static XElement Connection(string name, string callId)
@@ -567,6 +846,18 @@ namespace IPOfficeServer
             return callId == null ? null : callId.Value;
         }
 
+        /// <summary>The UTF-8 text written in hexBinary (correlator data).</summary>
+        private static string Hex(string hex)
+        {
+            return hex == null ? null : Encoding.UTF8.GetString(Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray());
+        }
+
+        /// <summary>The first reply when it failed, else the next step's.</summary>
+        private static Reply Then(Reply first, Func<Reply> next)
+        {
+            return first.Status == 200 ? next() : first;
+        }
+
         private static string Bool(bool value)
         {
             return value ? "true" : "false";
@@ -575,6 +866,16 @@ namespace IPOfficeServer
         private static Reply Ok()
         {
             return new Reply(200, "OK", null);
+        }
+
+        private static Reply NotFound()
+        {
+            return new Reply(404, "Not Found", null);
+        }
+
+        private static Reply Xml(XElement document)
+        {
+            return new Reply(200, "OK", document.ToString());
         }
 
         private class Reply
@@ -591,6 +892,11 @@ namespace IPOfficeServer
             public string Reason { get; private set; }
 
             public string Body { get; private set; }
+
+            /// <summary>Bytes answered as they are, of ContentType, instead of a document (a photo).</summary>
+            public byte[] Data { get; set; }
+
+            public string ContentType { get; set; }
         }
 
         private class User
@@ -598,6 +904,12 @@ namespace IPOfficeServer
             public User()
             {
                 Forwards = new Dictionary<string, Forward>();
+                VoiceMail = new List<VoiceMessage>();
+                CallLog = new List<uint>();
+                Contacts = new Dictionary<string, XElement>();
+                Groups = new Dictionary<string, XElement>();
+                PresenceMode = "AVAILABLE";
+                PresenceStatus = string.Empty;
             }
 
             public string Name { get; set; }
@@ -607,6 +919,27 @@ namespace IPOfficeServer
             public string Extension { get; set; }
 
             public Dictionary<string, Forward> Forwards { get; private set; }
+
+            public string PresenceMode { get; set; }
+
+            public string PresenceStatus { get; set; }
+
+            public bool DoNotDisturb { get; set; }
+
+            public List<VoiceMessage> VoiceMail { get; private set; }
+
+            public List<uint> CallLog { get; private set; }
+
+            /// <summary>Personal contacts and groups as added, by their key (personalId, id).</summary>
+            public Dictionary<string, XElement> Contacts { get; private set; }
+
+            public Dictionary<string, XElement> Groups { get; private set; }
+
+            public XElement OutlookContacts { get; set; }
+
+            public byte[] Photo { get; set; }
+
+            public string PhotoType { get; set; }
         }
 
         private class Session
@@ -640,6 +973,10 @@ namespace IPOfficeServer
             public List<Party> Parties { get; private set; }
 
             public string Digits { get; set; }
+
+            public bool Recording { get; set; }
+
+            public bool Locked { get; set; }
         }
 
         private class Party
@@ -649,7 +986,7 @@ namespace IPOfficeServer
             /// <summary>The user whose extension this is; null for an outside number.</summary>
             public User User { get; set; }
 
-            /// <summary>The CSTA local connection state: alerting, connected, hold or null.</summary>
+            /// <summary>The CSTA local connection state: alerting, connected, hold, queued (parked) or null.</summary>
             public string State { get; set; }
         }
 
@@ -658,6 +995,16 @@ namespace IPOfficeServer
             public bool Status { get; set; }
 
             public string To { get; set; }
+        }
+
+        private class VoiceMessage
+        {
+            public long Id { get; set; }
+
+            public string From { get; set; }
+
+            /// <summary>The connection the message is being played on, or null.</summary>
+            public string PlayingOn { get; set; }
         }
     }
 }

@@ -1,10 +1,13 @@
 // Console host of the stand-in for the IP Office server (see IpoServer.cs).
 // Usage: mono IPOfficeServer.exe [port] [name:password:extension ...]
 //   e.g. mono IPOfficeServer.exe 8000 201:1234:201 202:1234:202
-// Then on standard input: "ring <extension> <from>" rings a user, "quit" stops.
+// Then on standard input: "ring <extension> <from>" rings a user, "voicemail <extension> <from>"
+// leaves a message, "photo <name> <file>" gives a user a photo, "outofservice" and "inservice" take
+// the switch out of service and back, "quit" stops.
 namespace IPOfficeServer
 {
     using System;
+    using System.IO;
     using System.Linq;
     using System.Threading;
 
@@ -35,6 +38,18 @@ namespace IPOfficeServer
                     if (words.Length == 3 && words[0] == "ring")
                     {
                         Console.WriteLine(server.RingUser(words[1], words[2]));
+                    }
+                    if (words.Length == 3 && words[0] == "voicemail")
+                    {
+                        server.LeaveVoiceMail(words[1], words[2]);
+                    }
+                    if (words.Length == 3 && words[0] == "photo")
+                    {
+                        server.SetPhoto(words[1], "image/" + Path.GetExtension(words[2]).TrimStart('.').ToLowerInvariant(), File.ReadAllBytes(words[2]));
+                    }
+                    if (words.Length == 1 && (words[0] == "outofservice" || words[0] == "inservice"))
+                    {
+                        server.SetSwitchInService(words[0] == "inservice");
                     }
                 }
                 // No console (started in the background): serve until killed.
