@@ -1,8 +1,8 @@
 // Part of the stand-in for the IP Office server (see IpoServer.cs): one accepted TCP connection.
 // It reads an HTTP request (request line, headers, a body of Content-Length bytes), answers it in
-// HTTP/1.0 without Content-Length (a photo with it) and closes, as the server answers the adapter; or, on a WebSocket
-// upgrade, takes the connection over as the event channel (RFC 6455 frames: unmasked text frames
-// out, masked frames in, close and ping answered).
+// HTTP/1.0 without Content-Length (a photo with it) and closes, as the server answers the
+// adapter; or, on a WebSocket upgrade, takes the connection over as the event channel (RFC 6455
+// frames: unmasked text frames out, masked frames in, close and ping answered).
 namespace IPOfficeServer
 {
     using System;
