@@ -1468,6 +1468,7 @@ namespace DesktopIntegration.Adapter
                 repositionMessage.messageSpecified = true;
                 repositionMessage.message = messageID;
                 repositionMessage.connection = id;
+                repositionMessage.period = new Period() { index = repositionIndex };
                 Serializer serializer = new Serializer();
                 string requestBuffer = serializer.Serialize(repositionMessage);
                 HttpStatusCode status = HttpStatusCode.Continue;
@@ -1610,7 +1611,7 @@ namespace DesktopIntegration.Adapter
                     doc.LoadXml(responseBuffer);
                     deserializer = new Deserilizer();
                     object searchResponse = deserializer.Deserlize("directorySearchResponse", doc.InnerXml);
-                    foreach (directoryContact contact in ((directorySearchResponse)searchResponse).list)
+                    foreach (directoryContact contact in ((directorySearchResponse)searchResponse).list ?? new directoryContact[0])
                     {
                         contacts.Add(contact);
                     }
@@ -2740,7 +2741,7 @@ namespace DesktopIntegration.Adapter
                     Deserilizer deserialize = new Deserilizer();
                     object states = deserialize.Deserlize("presenceStates", responseBuffer);
                     presenceStates pState = (presenceStates)states;
-                    foreach (PresenceState presence in pState.presenceState)
+                    foreach (PresenceState presence in pState.presenceState ?? new PresenceState[0])
                     {
                         presenceState.Add(presence);
                     }
@@ -2768,7 +2769,7 @@ namespace DesktopIntegration.Adapter
                     Deserilizer deserialize = new Deserilizer();
                     object states = deserialize.Deserlize("presenceStates", responseBuffer);
                     presenceStates pState = (presenceStates)states;
-                    foreach (PresenceState presence in pState.presenceState)
+                    foreach (PresenceState presence in pState.presenceState ?? new PresenceState[0])
                     {
                         presenceState.Add(presence);
                     }

@@ -6,6 +6,6 @@ namespace DesktopIntegration.Adapter {
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://openapi.common.galdevia.com/")]
     [System.Xml.Serialization.XmlRootAttribute(Namespace="http://openapi.common.galdevia.com/", IsNullable=false)]
-    public class personalDirectoryContact {
+    public class personalDirectoryContact : directoryContact {
     }
 }

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using DesktopIntegration.Adapter;
 using IPOfficeServer;
+using OnexPServicesWrapper;
 using OnexPServicesWrapper.LoginService;
 using Xunit;
 
@@ -72,7 +73,8 @@ namespace LyncAddin.Tests
             ConnectionID playing = adapter.PlayVoiceMail(message.id);
             adapter.PauseVoiceMail(playing, message.id);
             adapter.ResumeVoiceMail(playing, message.id);
-            adapter.RepositionVoiceMail(playing, message.id, 0);
+            adapter.RepositionVoiceMail(playing, message.id, 5);
+            Assert.Equal(5, server.PlayPosition("201", message.id));
             adapter.StopVoiceMail(playing, message.id);
             // The new message, then each step of playing it.
             for (int step = 0; step < 6; step++)
@@ -89,12 +91,19 @@ namespace LyncAddin.Tests
         public void DirectoryFindsUsersKeepsPersonalEntriesAndServesPhotos()
         {
             Assert.Contains("202", adapter.GetDirectory().Select(c => c.id));
-            adapter.AddPersonalContact(new personalDirectoryContact());
-            adapter.DeletePersonalContact(adapter.GetDirectory().Single(c => c.personalId != string.Empty));
+            adapter.AddPersonalContact(new personalDirectoryContact { id = FarEnd });
+            adapter.ModifyPersonalContact(new personalDirectoryContact { id = "5552000", personalId = adapter.GetDirectory().Single(c => c.id == FarEnd).personalId });
+            adapter.DeletePersonalContact(adapter.GetDirectory().Single(c => c.id == "5552000"));
             Assert.All(adapter.GetDirectory(), c => Assert.Equal(string.Empty, c.personalId));
-            adapter.AddPersonalContactGroup(new OnexPServicesWrapper.directoryContactGroup());
-            Assert.Single(adapter.GetContactGroups());
-            Assert.True(adapter.UploadOutlookContacts(new externalDirectoryContacts()));
+            adapter.AddPersonalContactGroup(new directoryContactGroup { name = "Team" });
+            directoryContactGroup group = adapter.GetContactGroups().Single();
+            group.name = "Sales";
+            adapter.ModifyPersonalContactGroup(group);
+            Assert.Equal("Sales", adapter.GetContactGroups().Single().name);
+            adapter.DeletePersonalContactGroup(group);
+            Assert.Empty(adapter.GetContactGroups());
+            Assert.True(adapter.UploadOutlookContacts(new externalDirectoryContacts { contact = new[] { new directoryContact { id = "5553000" } } }));
+            Assert.Contains("5553000", adapter.GetDirectory().Select(c => c.id));
 
             server.SetPhoto("202", "image/png", new byte[] { 137, 80, 78, 71 });
             string type;

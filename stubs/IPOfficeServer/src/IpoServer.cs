@@ -22,14 +22,16 @@ namespace IPOfficeServer
     using System.Text;
     using System.Threading;
     using System.Xml.Linq;
+    using System.Xml.Serialization;
+    using DesktopIntegration.Adapter;
 
     public class IpoServer : IDisposable
     {
         private const string ServicePath = "/inyama/service";
         private static readonly XNamespace Csta = "http://www.ecma-international.org/standards/ecma-323/csta/ed4";
         private static readonly XNamespace OpenApi = "http://openapi.common.galdevia.com/";
-        // The namespace the adapter's presence documents (npm.cs, presenceStates.cs) are in.
-        private static readonly XNamespace PresenceApi = "http://openapi.common.avaya.com/";
+        // The presence messages use the namespace the adapter's presence classes declare.
+        private static readonly XNamespace PresenceApi = ((XmlRootAttribute)Attribute.GetCustomAttribute(typeof(presenceStates), typeof(XmlRootAttribute))).Namespace;
         private static readonly string[] ForwardingTypes = { "forwardImmediate", "forwardBusy", "forwardNoAns" };
 
         private readonly object sync = new object();
@@ -108,6 +110,10 @@ namespace IPOfficeServer
             lock (sync)
             {
                 User user = UserByExtension(extension);
+                if (user == null)
+                {
+                    throw new ArgumentException("no such extension: " + extension);
+                }
                 VoiceMessage message = new VoiceMessage { Id = nextId++, From = from };
                 user.VoiceMail.Add(message);
                 SendToUser(user, CstaElement("AVMNewMessageEvent", MessageElement(message)));
@@ -119,9 +125,22 @@ namespace IPOfficeServer
         {
             lock (sync)
             {
+                if (!usersByName.ContainsKey(name))
+                {
+                    throw new ArgumentException("no such user: " + name);
+                }
                 usersByName[name].Photo = data;
                 usersByName[name].PhotoType = contentType;
                 SendToAll(Prefixed(OpenApi, "ns2", "PhotoChangedEvent", new XElement("jid", name)));
+            }
+        }
+
+        /// <summary>Where playing the message of the extension's box was last moved to (0: its start).</summary>
+        public int PlayPosition(string extension, long messageId)
+        {
+            lock (sync)
+            {
+                return UserByExtension(extension).VoiceMail.First(m => m.Id == messageId).Position;
             }
         }
 
@@ -323,7 +342,7 @@ namespace IPOfficeServer
                 case "GET /directory":
                     return Xml(Prefixed(OpenApi, "ns2", "directorySearchResponse",
                         usersByName.Values.OrderBy(u => u.Name).Select(u => new XElement("list", new XElement("id", u.Name), new XElement("personalId", string.Empty))),
-                        user.Contacts.Values.Select(c => new XElement("list", c.Elements()))));
+                        user.Contacts.Values.Concat(user.OutlookContacts).Select(c => new XElement("list", c.Elements()))));
                 case "PUT /directory/personal":
                 case "POST /directory/personal":
                 case "DELETE /directory/personal":
@@ -335,7 +354,7 @@ namespace IPOfficeServer
                 case "DELETE /directory/personalgroup":
                     return ChangePersonal(user, user.Groups, "id", request.Method, body, null);
                 case "POST /directory/outlook":
-                    user.OutlookContacts = body;
+                    user.OutlookContacts = body.Elements("contact").ToList();
                     SendToUser(user, Prefixed(OpenApi, "ns2", "directoryEvent"));
                     return Ok();
                 case "GET /directory/photo":
@@ -678,6 +697,7 @@ namespace IPOfficeServer
                 return NotFound();
             }
             message.PlayingOn = stop ? null : connection;
+            message.Position = start ? 0 : int.Parse(Value(body, "index") ?? message.Position.ToString());
             SendToUser(user, CstaElement("AVMMessageStateChangedEvent", MessageElement(message)));
             return Ok();
         }
@@ -908,6 +928,7 @@ namespace IPOfficeServer
                 CallLog = new List<uint>();
                 Contacts = new Dictionary<string, XElement>();
                 Groups = new Dictionary<string, XElement>();
+                OutlookContacts = new List<XElement>();
                 PresenceMode = "AVAILABLE";
                 PresenceStatus = string.Empty;
             }
@@ -935,7 +956,8 @@ namespace IPOfficeServer
 
             public Dictionary<string, XElement> Groups { get; private set; }
 
-            public XElement OutlookContacts { get; set; }
+            /// <summary>The contacts of the last Outlook upload; the directory lists them.</summary>
+            public List<XElement> OutlookContacts { get; set; }
 
             public byte[] Photo { get; set; }
 
@@ -1005,6 +1027,9 @@ namespace IPOfficeServer
 
             /// <summary>The connection the message is being played on, or null.</summary>
             public string PlayingOn { get; set; }
+
+            /// <summary>Where in the message playing is: 0 at its start, else the index it was repositioned to.</summary>
+            public int Position { get; set; }
         }
     }
 }

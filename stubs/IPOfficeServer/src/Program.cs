@@ -39,13 +39,20 @@ namespace IPOfficeServer
                     {
                         Console.WriteLine(server.RingUser(words[1], words[2]));
                     }
-                    if (words.Length == 3 && words[0] == "voicemail")
+                    try
                     {
-                        server.LeaveVoiceMail(words[1], words[2]);
+                        if (words.Length == 3 && words[0] == "voicemail")
+                        {
+                            server.LeaveVoiceMail(words[1], words[2]);
+                        }
+                        if (words.Length == 3 && words[0] == "photo")
+                        {
+                            server.SetPhoto(words[1], "image/" + Path.GetExtension(words[2]).TrimStart('.').ToLowerInvariant(), File.ReadAllBytes(words[2]));
+                        }
                     }
-                    if (words.Length == 3 && words[0] == "photo")
+                    catch (Exception e) when (e is ArgumentException || e is IOException)
                     {
-                        server.SetPhoto(words[1], "image/" + Path.GetExtension(words[2]).TrimStart('.').ToLowerInvariant(), File.ReadAllBytes(words[2]));
+                        Console.WriteLine(e.Message);
                     }
                     if (words.Length == 1 && (words[0] == "outofservice" || words[0] == "inservice"))
                     {
