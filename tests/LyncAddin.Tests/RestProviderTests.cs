@@ -69,7 +69,7 @@ namespace LyncAddin.Tests
         public void CallToANumberWithoutDigitsFails()
         {
             Enabled();
-            // avaya-flare:call?tel:call-me; the failure's popup needs the WPF application, which isn't here.
+            // A URL call to tel:call-me; the failure's popup needs the WPF application, which isn't here.
             Record.Exception(() => provider.MakeCall(Tel.MyNumber, new TelString("call-me")));
             WaitForState("failed");
             Assert.DoesNotContain(events, e => e.State == "connected");
