@@ -437,7 +437,7 @@ namespace Framework
         }
 
         /// <summary>
-        /// Replays every contact into fresh dictionaries. Locks are taken myContacts first, then
+        /// Replays every contact into the emptied dictionaries. Locks are taken myContacts first, then
         /// duplicatePhoneNumbers; any other code nesting both must use the same order or risk
         /// deadlock.
         /// </summary>
@@ -449,10 +449,18 @@ namespace Framework
             {
                 lock (((ICollection)duplicatePhoneNumbers).SyncRoot)
                 {
-                    previousMyContacts = myContacts;
-                    previousDuplicatePhoneNumbers = duplicatePhoneNumbers;
-                    myContacts = new ContactDictionary();
-                    duplicatePhoneNumbers = new ContactDictionary();
+                    previousMyContacts = new ContactDictionary();
+                    previousDuplicatePhoneNumbers = new ContactDictionary();
+                    foreach (KeyValuePair<AddinURI, IContact> pair in myContacts)
+                    {
+                        previousMyContacts.Add(pair.Key, pair.Value);
+                    }
+                    foreach (KeyValuePair<AddinURI, IContact> pair in duplicatePhoneNumbers)
+                    {
+                        previousDuplicatePhoneNumbers.Add(pair.Key, pair.Value);
+                    }
+                    myContacts.Clear();
+                    duplicatePhoneNumbers.Clear();
                     // set flags
                     foreach (IContact contact in previousMyContacts.Values)
                     {
