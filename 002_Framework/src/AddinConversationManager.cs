@@ -950,6 +950,7 @@ namespace Framework
 
         public void RemoveConversation(IConversation con)
         {
+            lock (activeConversationLock)
             lock (((ICollection)conversations).SyncRoot)
             {
                 try
