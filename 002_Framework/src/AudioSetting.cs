@@ -685,8 +685,8 @@ namespace Framework
 
         private void setAudioDevices()
         {
-            // A single call carries all three interfaces and both alert flags. Each desired name
-            // must be a key of its dictionary or the indexer throws.
+            // A single call carries all three interfaces and both alert flags. A desired name that
+            // is not a key of its dictionary sends no device for that interface.
             if (playbackDeviceChanged || recordDeviceChanged || secondaryAlert.DeviceChanged)
             {
                 if (playbackDeviceChanged)
@@ -697,13 +697,23 @@ namespace Framework
                 }
                 Dictionary<AudioInterface.Type, AudioDeviceInfo> interfaceSettingDictionary = new Dictionary<AudioInterface.Type, AudioDeviceInfo>()                
                 {
-                    { AudioInterface.Type.play, playbackDeviceDictionary[desiredPlaybackDevice] },
-                    { AudioInterface.Type.record, recordDeviceDictionary[desiredRecordDevice] },
+                    { AudioInterface.Type.play, lookupDevice(playbackDeviceDictionary, desiredPlaybackDevice) },
+                    { AudioInterface.Type.record, lookupDevice(recordDeviceDictionary, desiredRecordDevice) },
                     { AudioInterface.Type.alert, secondaryAlert.SelectedDevice },
                 };
 
                 myAudioManager.SetAudioDevices(interfaceSettingDictionary, alertEnabled, secondaryAlert.IsEnabled);
             }
+        }
+
+        private static AudioDeviceInfo lookupDevice(Dictionary<string, AudioDeviceInfo> dictionary, string key)
+        {
+            AudioDeviceInfo info = null;
+            if (key != null && dictionary != null)
+            {
+                dictionary.TryGetValue(key, out info);
+            }
+            return info;
         }
 
         private void setAudioDeviceVolume()
