@@ -309,13 +309,13 @@ namespace Framework
 
             // The card goes against the client window's right edge when there is room; otherwise
             // it ends at the client window's left edge.
-            if (SystemParameters.WorkArea.Width >= myCommunicator.ClientWindowLeft + myCommunicator.ClientWindowWidth + this.ActualWidth)
+            if (SystemParameters.WorkArea.Width >= (myCommunicator.ClientWindowLeft + myCommunicator.ClientWindowWidth) / m.M11 + this.ActualWidth)
             {
                 this.Left = (myCommunicator.ClientWindowLeft + myCommunicator.ClientWindowWidth) / m.M11;
             }
             else
             {
-                this.Left = (myCommunicator.ClientWindowLeft - this.ActualWidth) / m.M11;
+                this.Left = myCommunicator.ClientWindowLeft / m.M11 - this.ActualWidth;
             }
         }
 
@@ -328,24 +328,24 @@ namespace Framework
 
             // The card goes 60 pixels below the given point when its bottom fits in the work area;
             // otherwise its bottom sits at the point.
-            if (screen.Height >= (myCommunicator.ClientWindowTop + initialPos.Y + contactCardFootHeight + this.ActualHeight) / m.M22)
+            if (screen.Height >= (myCommunicator.ClientWindowTop + initialPos.Y + contactCardFootHeight) / m.M22 + this.ActualHeight)
             {
                 this.Top = (myCommunicator.ClientWindowTop + initialPos.Y + contactCardFootHeight) / m.M22;
             }
             else
             {
-                this.Top = (myCommunicator.ClientWindowTop + initialPos.Y - this.ActualHeight) / m.M22;
+                this.Top = (myCommunicator.ClientWindowTop + initialPos.Y) / m.M22 - this.ActualHeight;
             }
 
             // The card starts at the point when it fits to the right; otherwise it ends at the
             // point.
-            if (SystemParameters.WorkArea.Width >= myCommunicator.ClientWindowLeft + initialPos.X + this.ActualWidth)
+            if (SystemParameters.WorkArea.Width >= (myCommunicator.ClientWindowLeft + initialPos.X) / m.M11 + this.ActualWidth)
             {
                 this.Left = (myCommunicator.ClientWindowLeft + initialPos.X) / m.M11;
             }
             else
             {
-                this.Left = (myCommunicator.ClientWindowLeft + initialPos.X - this.ActualWidth) / m.M11;
+                this.Left = (myCommunicator.ClientWindowLeft + initialPos.X) / m.M11 - this.ActualWidth;
             }
         }
 
