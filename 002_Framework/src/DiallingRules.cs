@@ -212,9 +212,9 @@ namespace Framework
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // This hash starts from base.GetHashCode, which is tied to the object instance, so two
-            // instances that Equals treats as equal can still hash differently.
-            int hashcode = base.GetHashCode();
+            // This hash is built only from the setting values, so two instances that Equals
+            // treats as equal hash the same.
+            int hashcode = 0;
 
             if (!string.IsNullOrEmpty(this.outsideLinePrefix))
             {
@@ -1782,13 +1782,12 @@ namespace Framework
                     // the caller, which then falls back to the simple rules.
                     if (ruleElement.DeleteLength > 0)
                     {
-                        // The count from CountDigits skips separators, so when the input holds
-                        // non-digit characters this count can be shorter than the string and the
-                        // Substring below drops trailing characters. For example, for "12345" with
-                        // DeleteLength 2 the result is "345".
+                        // The Substring below keeps everything after the first DeleteLength
+                        // characters of the input. For example, for "12345" with DeleteLength 2
+                        // the result is "345".
                         if (inputNumberLength >= ruleElement.DeleteLength)
                         {
-                            result = inputNumber.Substring(ruleElement.DeleteLength, inputNumberLength - ruleElement.DeleteLength);
+                            result = inputNumber.Substring(ruleElement.DeleteLength);
                         }
                     }
                     else

@@ -55,6 +55,14 @@ namespace LyncAddin.Tests
             // No rule matches: the built-in rules take over.
             Assert.Equal("+442071234567", rules.NormalizeUri("+442071234567", true));
             Assert.Equal(string.Empty, rules.NormalizeOutgoingUsingPatternMatch("+442071234567"));
+
+            // The delete length is taken off the number as typed, separators and all, and the rest
+            // is kept whole.
+            List<PatternMatchRule> dashed = new List<PatternMatchRule>
+            {
+                new PatternMatchRule(new Regex("^\\+1-"), "9", 12, 12, 3),
+            };
+            Assert.Equal("9613-555-1234", new DiallingRules(dashed, new List<PatternMatchRule>()).NormalizeToDialable("+1-613-555-1234"));
         }
 
         [Fact]
