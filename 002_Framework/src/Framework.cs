@@ -53,6 +53,7 @@ namespace Framework
         private static char[] invalidChars = Path.GetInvalidFileNameChars();
         private static string defaultLocale = "en-US";
         private static string baseDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        private static bool focusHandlersRegistered = false;
 
         public ISetting CurrentSelection { get; set; }
 
@@ -66,8 +67,13 @@ namespace Framework
             // Class handlers apply to every TextBox and PasswordBox in the application, not only
             // this window. With handledEventsToo set to true, they run even when another handler
             // marked focus as handled.
-            EventManager.RegisterClassHandler(typeof(TextBox), Control.GotKeyboardFocusEvent, new RoutedEventHandler(this.HandleGotFocusEvent), true);
-            EventManager.RegisterClassHandler(typeof(PasswordBox), Control.GotKeyboardFocusEvent, new RoutedEventHandler(this.HandleGotFocusEvent), true);
+            // They cannot be removed, so they are registered once and hold no window.
+            if (!focusHandlersRegistered)
+            {
+                focusHandlersRegistered = true;
+                EventManager.RegisterClassHandler(typeof(TextBox), Control.GotKeyboardFocusEvent, new RoutedEventHandler(HandleGotFocusEvent), true);
+                EventManager.RegisterClassHandler(typeof(PasswordBox), Control.GotKeyboardFocusEvent, new RoutedEventHandler(HandleGotFocusEvent), true);
+            }
             this.OKButton.Content = this.myLanguageManager.GetDisplayText("String_OKButtonLabel");
             this.CancelButton.Content = this.myLanguageManager.GetDisplayText("String_CancelButtonLabel");
             this.HelpButton.Content = this.myLanguageManager.GetDisplayText("String_HelpButtonLabel");
@@ -379,7 +385,7 @@ namespace Framework
         /// Selects all existing text when a text or password box gets keyboard focus, so typing
         /// replaces it.
         /// </summary>
-        private void HandleGotFocusEvent(object sender, RoutedEventArgs e)
+        private static void HandleGotFocusEvent(object sender, RoutedEventArgs e)
         {
             if (sender is TextBox)
             {
