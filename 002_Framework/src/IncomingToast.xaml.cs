@@ -283,6 +283,7 @@ namespace Framework
 
 			MenuItem redirectNumber = new MenuItem();
 			redirectNumber.Header = myLanguageManager.GetDisplayText("String_VoiceMailLabel") + ":" + voiceMailNumber;
+			redirectNumber.Tag = voiceMailNumber;
 			redirectNumber.FontSize = 11;
 			redirectNumber.FontStyle = GUIConstants.FontStyle;
 			redirectNumber.FontFamily = GUIConstants.FontFamily;
@@ -324,6 +325,7 @@ namespace Framework
 
 			MenuItem menuItem = new MenuItem();
 			menuItem.Header = label + redirectNumber;
+			menuItem.Tag = redirectNumber;
 			menuItem.FontSize = 11;
 			menuItem.FontStyle = GUIConstants.FontStyle;
 			menuItem.FontFamily = GUIConstants.FontFamily;
@@ -378,9 +380,8 @@ namespace Framework
 		private void phone1_Click(object sender, RoutedEventArgs e)
 		{
 			redirectPopup.IsOpen = false;
-            // The menu header is parsed as the target, so the voicemail header contains its label
-            // text as well as the number.
-            Tel telephonyURI = new TelURI(((MenuItem)e.Source).Header.ToString()); 
+            // The menu item's tag holds the dialable number, which is parsed as the target.
+            Tel telephonyURI = new TelURI(((MenuItem)e.Source).Tag.ToString()); 
             myConversationManager.RedirectCall(myConversation, telephonyURI);
 			Topmost = false;
 			Close();
