@@ -44,7 +44,7 @@ namespace Framework
 					System.Windows.MessageBoxButton button = System.Windows.MessageBoxButton.OK;
 					System.Windows.MessageBoxImage icon = System.Windows.MessageBoxImage.Exclamation;
 					// Here owner is always null, so the box has no owner window.
-					System.Windows.MessageBox.Show(owner, msg, messageBoxTitle, button, icon);
+					System.Windows.MessageBox.Show(msg, messageBoxTitle, button, icon);
 				}
 				Logger.Debug("PopupManager: ShowErrorMsg:Cleared " + msg);
 			}
