@@ -948,12 +948,18 @@ namespace Framework
                 bool disabled = oldActiveProvider.Disable();
 
                 // The new provider only becomes active once the old one has disabled. If the
-                // disable fails, the old provider stays active, yet the method still reports
-                // success below.
+                // disable fails, the old provider stays active, is enabled again and the switch is
+                // reported as failed.
                 if (disabled)
                 {
                     activeProvider = newActiveProvider;
                     SetEventHandlers();
+                }
+                else
+                {
+                    oldActiveProvider.Enable();
+                    switchModeInProgress = false;
+                    return false;
                 }
 
                 if (disabled && !newActiveProvider.Enable())
