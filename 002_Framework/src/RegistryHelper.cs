@@ -131,7 +131,7 @@ namespace Framework {
             // SystemType must be read before the platform-specific initializer runs, because that
             // initializer picks the one-X settings path from it. When the key is missing,
             // systemType stays empty and the non-CS1000 path is chosen.
-            using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath, true)) {
+            using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath)) {
                 if (localMachineRegKey != null) {
                     systemType = (string)localMachineRegKey.GetValue("SystemType", string.Empty);
                     Logger.UpdateLogFile("SystemType = " + systemType);
@@ -464,7 +464,7 @@ namespace Framework {
         /// </summary>
         public bool AdminEnableEC500 {
             get {
-                using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath + "\\OneXSparkXMLProvider", true)) {
+                using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath + "\\OneXSparkXMLProvider")) {
                     if (localMachineRegKey != null) {
                         adminEnableEC500 = bool.Parse((string)localMachineRegKey.GetValue("AdminEnableEC500", "false"));
                         localMachineRegKey.Close();
@@ -505,8 +505,10 @@ namespace Framework {
             set {
                 videoAnswerWith = value;
                 using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath + "\\OneXSparkXMLProvider", true)) {
-                    localMachineRegKey.SetValue("VideoAnswerWith", videoAnswerWith.ToString());
-                    localMachineRegKey.Close();
+                    if (localMachineRegKey != null) {
+                        localMachineRegKey.SetValue("VideoAnswerWith", videoAnswerWith.ToString());
+                        localMachineRegKey.Close();
+                    }
                 }
             }
         }
@@ -523,8 +525,10 @@ namespace Framework {
             set {
                 incomingVideoWaitTimer = value;
                 using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath + "\\OneXSparkXMLProvider", true)) {
-                    localMachineRegKey.SetValue("IncomingVideoWaitTimer", incomingVideoWaitTimer.ToString());
-                    localMachineRegKey.Close();
+                    if (localMachineRegKey != null) {
+                        localMachineRegKey.SetValue("IncomingVideoWaitTimer", incomingVideoWaitTimer.ToString());
+                        localMachineRegKey.Close();
+                    }
                 }
             }
         }
@@ -537,8 +541,10 @@ namespace Framework {
             set {
                 outgoingVideoWaitTimer = value;
                 using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath + "\\OneXSparkXMLProvider", true)) {
-                    localMachineRegKey.SetValue("OutgoingVideoWaitTimer", outgoingVideoWaitTimer.ToString());
-                    localMachineRegKey.Close();
+                    if (localMachineRegKey != null) {
+                        localMachineRegKey.SetValue("OutgoingVideoWaitTimer", outgoingVideoWaitTimer.ToString());
+                        localMachineRegKey.Close();
+                    }
                 }
             }
         }
@@ -569,8 +575,10 @@ namespace Framework {
             set {
                 disableScreenSaver = value;
                 using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath + "\\OneXSparkXMLProvider", true)) {
-                    localMachineRegKey.SetValue("DisableScreenSaver", disableScreenSaver.ToString());
-                    localMachineRegKey.Close();
+                    if (localMachineRegKey != null) {
+                        localMachineRegKey.SetValue("DisableScreenSaver", disableScreenSaver.ToString());
+                        localMachineRegKey.Close();
+                    }
                 }
             }
         }
@@ -586,8 +594,10 @@ namespace Framework {
             set {
                 adminEnableVideo = value;
                 using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath + "\\OneXSparkXMLProvider", true)) {
-                    localMachineRegKey.SetValue("AdminEnableVideo", adminEnableVideo.ToString());
-                    localMachineRegKey.Close();
+                    if (localMachineRegKey != null) {
+                        localMachineRegKey.SetValue("AdminEnableVideo", adminEnableVideo.ToString());
+                        localMachineRegKey.Close();
+                    }
                 }
             }
         }
@@ -900,6 +910,9 @@ namespace Framework {
                     ipoRestServerIp                            = (string)currentUserRegKey.GetValue("ServerIP", string.Empty);
                     ipoRestServerPort                          = (string)currentUserRegKey.GetValue("ServerPort", "8080");
                     ipoRestServerHttpsPort                     = (string)currentUserRegKey.GetValue("ServerHttpsPort", "8443");
+                    ipoRestHttpsEnabled                        = (string)currentUserRegKey.GetValue("HttpsEnabled", "false");
+                    ipoRestEnabled                             = (string)currentUserRegKey.GetValue("Enabled", "true");
+                    ipoRestForceNoCache                        = (string)currentUserRegKey.GetValue("ForceNoCache", "false");
                     ipoRestUserAccount                         = (string)currentUserRegKey.GetValue("UserAccount", string.Empty);
                     ipoRestUserPassword                        = (string)currentUserRegKey.GetValue("UserPassword", string.Empty);
                     ipoDialPlanOutsideLineAccessCode           = (string)currentUserRegKey.GetValue("DialPlanOutsideLineAccessCode", string.Empty);
@@ -994,11 +1007,10 @@ namespace Framework {
         }
 
         /// <summary>
-        /// The key is opened writable, which requires write access to the machine hive even though
-        /// this method only reads.
+        /// The key is opened read-only, since this method only reads.
         /// </summary>
         private void ReadApplicationRegistryData() {
-            using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath, true)) {
+            using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath)) {
                 if (localMachineRegKey != null) {
                     defaultProviderType = (string)localMachineRegKey.GetValue("DefaultProvider", "rest");
                     // When no ActiveProvider is stored, the active provider falls back to the
@@ -1302,7 +1314,7 @@ namespace Framework {
 
         public bool ValidateMvidRegistryKeyExists() {
             try{
-                using (RegistryKey xmlProviderReg = Registry.LocalMachine.OpenSubKey(mvidLocaleRegistryPath, true)) {
+                using (RegistryKey xmlProviderReg = Registry.LocalMachine.OpenSubKey(mvidLocaleRegistryPath)) {
                     if (xmlProviderReg != null) {
                         return true;
                     } else {
@@ -1322,7 +1334,7 @@ namespace Framework {
         /// </summary>
         public bool IsPersonaMakeVideoCallOptionVisible() {
             try {
-                using (RegistryKey xmlProviderReg = Registry.LocalMachine.OpenSubKey(mvidLocaleRegistryPath, true)) {
+                using (RegistryKey xmlProviderReg = Registry.LocalMachine.OpenSubKey(mvidLocaleRegistryPath)) {
                     if (xmlProviderReg != null) {
                         if (String.Compare(xmlProviderReg.GetValue("Name").ToString(), string.Empty) == 0) {
                             return false;
@@ -1417,7 +1429,7 @@ namespace Framework {
         /// </summary>
         public bool AdminEnableExtendCall {
             get {
-                using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath + "\\OneXSparkXMLProvider", true)) {
+                using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath + "\\OneXSparkXMLProvider")) {
                     if (localMachineRegKey != null) {
                         adminEnableExtendCall = bool.Parse((string)localMachineRegKey.GetValue("AdminEnableExtendCall", "false"));
                         localMachineRegKey.Close();
@@ -1484,7 +1496,7 @@ namespace Framework {
         /// </summary>
         public bool GetDefaultTheme() {
             try {
-                using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath, true)) {
+                using (RegistryKey localMachineRegKey = Registry.LocalMachine.OpenSubKey(appRegPath)) {
                     if (localMachineRegKey != null) {
                         defaultTheme = bool.Parse((string)localMachineRegKey.GetValue("DefaultTheme", "false"));
                         localMachineRegKey.Close();
@@ -1544,7 +1556,7 @@ namespace Framework {
             get {
                 bool isGPOSet = false;
                 try {
-                    using (RegistryKey currentUserRegKey = Registry.CurrentUser.OpenSubKey("Software\\Policies\\Microsoft\\Windows\\Control Panel\\Desktop", true)) {
+                    using (RegistryKey currentUserRegKey = Registry.CurrentUser.OpenSubKey("Software\\Policies\\Microsoft\\Windows\\Control Panel\\Desktop", false)) {
                         if (currentUserRegKey != null) {
                             Object gpoValue = currentUserRegKey.GetValue("ScreenSaveActive");
                             if (gpoValue != null) {
