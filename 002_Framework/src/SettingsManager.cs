@@ -84,7 +84,7 @@ namespace Framework
             {
                 Logger.UpdateLogFile("Support directory pruning required. Size: " + currentDirSize);
                 // Each pass subtracts the size of the oldest .zip file removed, until the running
-                // total is at or under 20,000,000 bytes. For example, 23 MB with 2 MB archives
+                // total is at or under 20,000,000 bytes or a pass removes nothing. For example, 23 MB with 2 MB archives
                 // takes two deletions: 23 to 21 to 19 MB. The loop relies on DeleteOldestFile
                 // returning the number of bytes it removed.
                 while (maxSupportDirSize < currentDirSize)
@@ -92,6 +92,10 @@ namespace Framework
                     deletedFileSize = Utilities.DeleteOldestFile(myConfigurationDataManager.GetAddinSupportDirectory, 
                                                                  fileExtension, 
                                                                  LOGTAG);
+                    if (deletedFileSize <= 0)
+                    {
+                        break;
+                    }
                     currentDirSize = currentDirSize - deletedFileSize;
                 }
             }
@@ -452,9 +456,10 @@ namespace Framework
                 }
                 catch (Exception exception)
                 {
-                    // A page that throws is logged but does not set okResult to false, so the
-                    // result reports only pages whose SaveChanges returned false.
+                    // A page that throws is logged and sets okResult to false, like a page whose
+                    // SaveChanges returned false.
                     Logger.UpdateLogFile(LOGTAG + "Save changes to " + setting.SettingName + " failed." + exception.ToString());
+                    okResult = false;
                 }
             }
 
