@@ -300,9 +300,10 @@ namespace Framework
         /// </summary>
         public void UndoChanges()
         {
-            // DebugMode raises no PropertyChanged, so resetting it here does not by itself update
-            // the check box.
+            // DebugMode raises no PropertyChanged, so the reset is announced here to update the
+            // check box.
             DebugMode = myConfigurationDataManager.isInDebugMode();
+            OnPropertyChanged("DebugMode");
             if (isOneXEnabled)
             {
                 DebugOneXMode = myConfigurationDataManager.IsOneXInDebugMode;
