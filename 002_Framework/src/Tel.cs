@@ -687,6 +687,7 @@ namespace Framework
                 {
                     // Passes false so Original is not overwritten while it is being reparsed.
                     SetTelFromURI(Original, false);
+                    SetVal(true);
                 }
                 this.thisDiallingRulesVersion = ourDiallingRulesVersion;
             }

@@ -41,6 +41,15 @@ namespace LyncAddin.Tests
             Tel.MyNumber = new TelURI("tel:+16135550000;ext=2000");
             Tel.MyDiallingRules = rules;
             Assert.Equal("914165551234", new TelString("(416) 555-1234").IPODialableNumber);
+
+            // A number made before the dialling rules change is built again with the new rules,
+            // so it matches one made after.
+            Tel kept = new TelURI("tel:5551234");
+            DiallingRules torontoRules = NorthAmericanRules();
+            torontoRules.AreaCode = "416";
+            Tel.MyDiallingRules = torontoRules;
+            Assert.Equal("tel:+14165551234", kept.Uri);
+            Assert.Equal(new TelURI("tel:5551234"), kept);
         }
 
         [Fact]
