@@ -45,8 +45,7 @@ namespace Framework {
     /// <param name="lParam"></param>
     /// <returns></returns>
     public static int GET_X_LPARAM(IntPtr lParam) {
-      // ToInt32 throws OverflowException on 64-bit if the pointer value does not fit in 32 bits.
-      return LOWORD(lParam.ToInt32());
+      return LOWORD(unchecked((int)lParam.ToInt64()));
     }
 
     /// <summary>
@@ -55,7 +54,7 @@ namespace Framework {
     /// <param name="lParam"></param>
     /// <returns></returns>
     public static int GET_Y_LPARAM(IntPtr lParam) {
-      return HIWORD(lParam.ToInt32());
+      return HIWORD(unchecked((int)lParam.ToInt64()));
     }
 
     /// <summary>
