@@ -571,12 +571,12 @@ namespace Framework
             DisableScreenSaver = myConfigurationDataManager.DisableScreenSaver;
             // Timer text is rebuilt from the stored milliseconds, so it comes back normalised:
             // "05" saved as 5000 shows as "5".
-            TimerIncoming = Convert.ToString(Convert.ToDouble(myConfigurationDataManager.IncomingVideoWaitTimer) / 1000d);
-            TimerOutgoing = Convert.ToString(Convert.ToDouble(myConfigurationDataManager.OutgoingVideoWaitTimer) / 1000d);
+            selectedTimerIncoming = Convert.ToString(Convert.ToDouble(myConfigurationDataManager.IncomingVideoWaitTimer) / 1000d);
+            selectedTimerOutgoing = Convert.ToString(Convert.ToDouble(myConfigurationDataManager.OutgoingVideoWaitTimer) / 1000d);
+            TimerIncoming = selectedTimerIncoming;
+            TimerOutgoing = selectedTimerOutgoing;
             incomingVideoWaitTimer = myConfigurationDataManager.IncomingVideoWaitTimer;
             outgoingVideoWaitTimer = myConfigurationDataManager.OutgoingVideoWaitTimer;
-            selectedTimerIncoming = timerIncoming;
-            selectedTimerOutgoing = timerOutgoing;
 
             DesiredCameraDevice = selectedCameraDevice;
             H263Codec = selectedH263Codec;
