@@ -94,8 +94,8 @@ namespace LyncAddin
             {
                 IfInACall();
             }
-            // IfInACallWith and IfAlertingWith do not check for null, so with no matching
-            // conversation they throw a NullReferenceException.
+            // IfInACallWith and IfAlertingWith return without action when there is no matching
+            // conversation.
             if ("inacallwith".Equals(command))
             {
                 IfInACallWith(ObtainActiveConversation());
@@ -249,6 +249,8 @@ namespace LyncAddin
 
         private void IfInACallWith(IConversation icon)
         {
+            if (icon == null)
+                return;
             UpdateLogFile("AutomationManager.InACallWith.participants " + icon.Participants);
         }
 
@@ -261,6 +263,8 @@ namespace LyncAddin
 
         private void IfAlertingWith(IConversation icon)
         {
+            if (icon == null)
+                return;
             UpdateLogFile("AutomationManager.IsAlertingWith.participants " + icon.Participants);
         }
 
