@@ -301,13 +301,13 @@ namespace LyncAddin
             catch (OperationException oe)
             {
                 Logger.Debug(LOGTAG + "Could not create native conversation window oe: ", oe);
-                // Only OperationException clears the pending mark; other exceptions leave the
-                // conversation marked as waiting, which blocks later creation attempts.
+                // The pending mark is cleared so that later creation attempts are not blocked.
                 CreateConversationWindowFailCleanup();
             }
             catch (Exception e)
             {
                 Logger.Debug(LOGTAG + "Could not create native conversation window: ", e);
+                CreateConversationWindowFailCleanup();
             }
         }
         /// <summary>
@@ -359,6 +359,7 @@ namespace LyncAddin
             catch (Exception e)
             {
                 Logger.Debug(LOGTAG + "ConversationWindowCreatedCallback: Could not create native conversation window: ", e);
+                CreateConversationWindowFailCleanup();
             }
         }
         /// <summary>
