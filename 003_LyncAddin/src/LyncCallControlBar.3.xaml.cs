@@ -635,11 +635,16 @@ namespace LyncAddin
         public void ShowVideoWarningMsg(string msg)
         {
             // This waits up to 25 × 200 ms = 5 s for the video window to become visible, so the
-            // warning appears over it. The sleep blocks the calling thread, so the method is meant
-            // to be called off the UI thread.
+            // warning appears over it. The window is read through its dispatcher, and on the UI
+            // thread there is no wait, since the window cannot change while that thread sleeps.
             for (int i = 0; i < 25; i++)
             {
-                if ((myVideoWindow != null) && (myVideoWindow.Visibility == System.Windows.Visibility.Visible))
+                var videoWindow = myVideoWindow;
+                if ((videoWindow != null) && (videoWindow.Dispatcher.Invoke(() => videoWindow.Visibility) == System.Windows.Visibility.Visible))
+                {
+                    break;
+                }
+                if (this.Dispatcher.CheckAccess())
                 {
                     break;
                 }
@@ -856,7 +861,7 @@ namespace LyncAddin
                 }
 
                 //Some Magic happens here, I'm using the raw Windows.API.  
-                NativeMethods.SetWindowPos(mocWindHandle, IntPtr.Zero, myConversation.NativeConversationWindow.Left + widthInPixel, myConversation.NativeConversationWindow.Top, nativeConversationWindowWidth, myConversation.NativeConversationWindow.Height, (UInt32)(SWP.ASYNCWINDOWPOS | SWP.NOOWNERZORDER | SWP.NOZORDER));
+                NativeMethods.SetWindowPos(mocWindHandle, IntPtr.Zero, myConversation.NativeConversationWindow.Left + widthInPixel, myConversation.NativeConversationWindow.Top, nativeConversationWindowWidth, myConversation.NativeConversationWindow.Height, (UInt32)(SWP.NOOWNERZORDER | SWP.NOZORDER));
                 // If the host window ended up narrower than requested, it refused to shrink
                 // further. Move it so its right edge returns to tempRight, and cap MaxWidth at the
                 // width it actually took.
