@@ -846,8 +846,12 @@ namespace LyncAddin
                     if (conversation != myConversation)
                     {
                         // The first participant of each other conversation names the row. A
-                        // conversation with no participants would throw here.
-                        IContact contact = conversation.Participants.Values.First<IContact>();
+                        // conversation with no participants yet is skipped.
+                        IContact contact = conversation.Participants.Values.FirstOrDefault<IContact>();
+                        if (contact == null)
+                        {
+                            continue;
+                        }
 
                         MenuItem item = BuildTransferMenuItem(contact.Name, conversation);
                         if (item != null)
