@@ -662,9 +662,22 @@ namespace LyncAddin
         {
             // The cast holds only if the contact manager starts the lookup through a delegate's
             // BeginInvoke; EndInvoke rethrows any exception from the lookup here, on the callback
-            // thread, where nothing catches it.
-            AsyncGetContact d = (AsyncGetContact)(((System.Runtime.Remoting.Messaging.AsyncResult)ar).AsyncDelegate);
-            IContact con = d.EndInvoke(ar);
+            // thread, so it is caught and logged and the result is dropped.
+            IContact con = null;
+            try
+            {
+                AsyncGetContact d = (AsyncGetContact)(((System.Runtime.Remoting.Messaging.AsyncResult)ar).AsyncDelegate);
+                con = d.EndInvoke(ar);
+            }
+            catch (OutOfMemoryException)
+            {
+                throw;
+            }
+            catch (Exception e)
+            {
+                Logger.Debug(LOGTAG + "ContactorGroupCallback exception ", e);
+                return;
+            }
             // The AsyncState is the Rect passed as the last argument to BeginGetContact, so this
             // is the position captured when the lookup began.
             Rect pos = (Rect)ar.AsyncState;
