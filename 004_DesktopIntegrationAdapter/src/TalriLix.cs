@@ -128,6 +128,11 @@ namespace DesktopIntegration.Adapter
         {
             get
             {
+                if (null == adapterLogger)
+                {
+                    adapterLogger = DummmyLogger.Instance;
+                }
+
                 adapterLogger.ClassType = typeof(TalriLix);
                 return adapterLogger;
             }
@@ -2215,6 +2220,10 @@ namespace DesktopIntegration.Adapter
                             AdapterLogger.LogDebug("SendHeartBeat", string.Format("Failed to get HeartBeat response."));
                             //Increment the hbRetryCount if theree is no response or if response does not has the status HttpStatusCode.Accepted
                             hbRetryCount++;
+                        }
+                        else
+                        {
+                            hbRetryCount = 0;
                         }
 
 
