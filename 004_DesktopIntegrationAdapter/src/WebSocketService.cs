@@ -98,6 +98,11 @@ namespace DesktopIntegration.Adapter
         private WebSocket webSocket;
 
         /// <summary>
+        /// The heartbeat timer
+        /// </summary>
+        private Timer heartbeatTimer;
+
+        /// <summary>
         /// The callback URL
         /// </summary>
         private string _callbackUrl = string.Empty;
@@ -194,7 +199,10 @@ namespace DesktopIntegration.Adapter
 
                     // Set wakes ProcessEventQueueThread. Batches queued before it wakes are all
                     // drained in that one pass.
-                    eventQueue.Enqueue(data);
+                    lock (((System.Collections.ICollection)eventQueue).SyncRoot)
+                    {
+                        eventQueue.Enqueue(data);
+                    }
                     AdapterLogger.LogInfo("GetCallEvents", "Event batch queued in event queue");
                     eventArrived.Set();
                 }
@@ -260,10 +268,10 @@ namespace DesktopIntegration.Adapter
                         }
                     };
 
-                    Timer timer = new Timer(keepWebSocketAliveCallback);
+                    heartbeatTimer = new Timer(keepWebSocketAliveCallback);
                     // A due time of 0 sends the first heartbeat at once, then one every 10000 ms
                     // (10 s).
-                    timer.Change(0, 10000);
+                    heartbeatTimer.Change(0, 10000);
 
 
                     // Runs until isConnected turns false, either through Stop or through a failed
@@ -403,9 +411,10 @@ namespace DesktopIntegration.Adapter
                 AdapterLogger.LogError("Start", "IOException occured while receive data on websocket", new object[] { "EXCEPTION:" + ex.ToString() });
 
                 AdapterLogger.LogInfo("Start", "Websocket reconnecting to server...");
+                isConnected = false;
                 try
                 {
-                    webSocket.Connect();
+                    isConnected = webSocket.Connect();
                 }
                 catch (WebSocketServiceException websocketServiceExeception)
                 {
@@ -438,6 +447,12 @@ namespace DesktopIntegration.Adapter
                 // isConnected is cleared first so the heartbeat timer and the receive loop stop
                 // acting on the socket.
                 isConnected = false;
+
+                if (null != heartbeatTimer)
+                {
+                    heartbeatTimer.Dispose();
+                    heartbeatTimer = null;
+                }
 
                 StopProcessingEventQueue();
 
@@ -590,6 +605,11 @@ namespace DesktopIntegration.Adapter
             {
                 // The logger is a shared singleton, so ClassType is set again on every access to
                 // keep this class's name in the log prefix.
+                if (null == adapterLogger)
+                {
+                    adapterLogger = DummmyLogger.Instance;
+                }
+
                 adapterLogger.ClassType = typeof(WebSocketService);
                 return adapterLogger;
             }
