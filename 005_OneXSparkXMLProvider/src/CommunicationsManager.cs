@@ -42,6 +42,7 @@ namespace OneXSparkXMLProvider
             /// </summary>
             public byte[] dataBuffer = new byte[1000];
             public string xmlData = string.Empty;
+            public Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
         }
 
         public AsyncCallback pfnCallBack;
@@ -133,6 +134,8 @@ namespace OneXSparkXMLProvider
             catch (SocketException sex)
             {
                 Framework.Logger.Debug(LOGTAG + "Close: ERROR: SocketErrorCode = " + sex.SocketErrorCode + ", ErrorCode = " + sex.ErrorCode + ", Error = " + sex.Message);
+                m_Client.Close();
+                m_Client = null;
             }
             catch (ObjectDisposedException objDisEx)
             {
@@ -235,11 +238,10 @@ namespace OneXSparkXMLProvider
                     return;
                 }
 
-                Char[] chars = new Char[iRx];
-
-                // A new decoder is made for each chunk, so a multi-byte UTF-8 character split
-                // across two receives is not carried over between them.
-                Decoder  d = System.Text.Encoding.UTF8.GetDecoder();
+                // The packet keeps one decoder across chunks, so a multi-byte UTF-8 character split
+                // across two receives is carried over between them.
+                Decoder  d = theSockId.decoder;
+                Char[] chars = new Char[d.GetCharCount(theSockId.dataBuffer, 0, iRx)];
                 Int32 charLen = d.GetChars(theSockId.dataBuffer, 0, iRx, chars, 0);
                 theSockId.xmlData += new System.String(chars, 0, charLen);
 
@@ -301,6 +303,7 @@ namespace OneXSparkXMLProvider
             catch (Exception ex)
             {
                 Framework.Logger.Debug(LOGTAG + "OnDataReceived: ERROR: " + ex.Message, ex);
+                WaitForData();
             }
         }
 
