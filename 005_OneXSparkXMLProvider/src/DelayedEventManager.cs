@@ -65,9 +65,14 @@ namespace OneXSparkXMLProvider
 
             // True means the message went to the queued event for this connection, so the caller
             // should not send it itself.
-            if (this.delayedEvents.ContainsKey(connectionId))
+            DelayedEvent delayedEvent;
+            lock (((ICollection)delayedEvents).SyncRoot)
             {
-                this.delayedEvents[connectionId].HandleEvent(updateMessage);
+                this.delayedEvents.TryGetValue(connectionId, out delayedEvent);
+            }
+            if (delayedEvent != null)
+            {
+                delayedEvent.HandleEvent(updateMessage);
                 return true;
             }
             return false;
