@@ -1297,6 +1297,7 @@ namespace OneXSparkXMLProvider
                         if (myResults.ContainsKey(incSesEvt.connectionId.ToString()))
                         {
                             tmpResult = myResults[incSesEvt.connectionId.ToString()];
+                            tmpTelResult = myTelResults[incSesEvt.connectionId.ToString()];
                             tmpResult["State"] = "alerting";
                         }
                         else
@@ -1698,6 +1699,7 @@ namespace OneXSparkXMLProvider
                     {
                         FailedEvent failedEvent;
                         StringStringDictionary tmpResult = new StringStringDictionary();
+                        StringTelDictionary tmpTelResult = new StringTelDictionary();
                                          
                         failedEvent = (FailedEvent)parsedMessage;
 
@@ -1713,13 +1715,13 @@ namespace OneXSparkXMLProvider
                         else
                         {
                             tmpResult["sessionid"] = failedEvent.connectionId.ToString();
-                            myTelResult["calling"] = Tel.MyNumber;
+                            tmpTelResult["calling"] = Tel.MyNumber;
                             tmpResult["callingName"] = myConfigurationDataManager.MyClientName;
-                            myTelResult["called"] = Tel.EMPTY;
+                            tmpTelResult["called"] = Tel.EMPTY;
                             tmpResult["calledName"] = string.Empty;
                             tmpResult["State"] = "failed"; 
                             myResults.Add(tmpResult["sessionid"], tmpResult);
-                            myTelResults.Add(tmpResult["sessionid"], myTelResult);
+                            myTelResults.Add(tmpResult["sessionid"], tmpTelResult);
                         }
                     }
 
@@ -1800,8 +1802,9 @@ namespace OneXSparkXMLProvider
                             // is not re-added.
                             if (!myResults.ContainsKey(createConferenceResponse.conferenceId.ToString()))
                             {
-                                myResult["State"] = "conferenceCreated";
-                                myResults.Add(createConferenceResponse.conferenceId.ToString(), myResult);
+                                StringStringDictionary confResult = new StringStringDictionary();
+                                confResult["State"] = "conferenceCreated";
+                                myResults.Add(createConferenceResponse.conferenceId.ToString(), confResult);
                             }
                         }
                     }
@@ -1850,8 +1853,9 @@ namespace OneXSparkXMLProvider
                         ConferenceCreatedEvent conferenceCreatedEvent = (ConferenceCreatedEvent)parsedMessage;
                         if (!myResults.ContainsKey(conferenceCreatedEvent.conferenceId.ToString()))
                         {
-                            myResult["State"] = "conferenceCreated";
-                            myResults.Add(conferenceCreatedEvent.conferenceId.ToString(), myResult);
+                            StringStringDictionary confResult = new StringStringDictionary();
+                            confResult["State"] = "conferenceCreated";
+                            myResults.Add(conferenceCreatedEvent.conferenceId.ToString(), confResult);
                         }
                         callEventHandler.HandleCallEvent(
                                     CreateConferenceEventArgs(
@@ -1864,8 +1868,9 @@ namespace OneXSparkXMLProvider
                         ConferenceEndedEvent conferenceEndedEvent = (ConferenceEndedEvent)parsedMessage;
                         if (!myResults.ContainsKey(conferenceEndedEvent.conferenceId.ToString()))
                         {
-                            myResult["State"] = "conferenceEnded";
-                            myResults.Add(conferenceEndedEvent.conferenceId.ToString(), myResult);
+                            StringStringDictionary confResult = new StringStringDictionary();
+                            confResult["State"] = "conferenceEnded";
+                            myResults.Add(conferenceEndedEvent.conferenceId.ToString(), confResult);
                         }
                         callEventHandler.HandleCallEvent(
                                     CreateConferenceEventArgs(
