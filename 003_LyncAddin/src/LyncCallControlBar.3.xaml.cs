@@ -225,13 +225,11 @@ namespace LyncAddin
                     // When video is available but stopped, the button starts it directly.
                     if (VideoControlModelState.IsVideoAvailableStopped(myVideoWindow.VideoControlViewModel.State))
                     {
-                        //bug 144182
                         CCBarVideoButton.IsEnabled = false;
                         myVideoWindow.VideoControlViewModel.UserClickVideoStartStop(false, true);
                     }
                     else if (AddinConversationState.isInAnActiveCall(myConversation.State) && !videoRenegotiationAttemptPerformed)
                     {
-                        //bug 144182
                         CCBarVideoButton.IsEnabled = false;
                         videoRenegotiationAttemptPerformed = true;
                         myConversation.ForceHoldUnholdSent = true;

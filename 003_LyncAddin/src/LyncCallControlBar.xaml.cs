@@ -834,7 +834,7 @@ namespace LyncAddin
             // The list is assumed to contain myConversation itself, which is why more than one
             // entry is needed before other calls can be offered.
             IList<IConversation> conversations = myConversationManager.GetConversationsForServices();
-            //si:23692 We have to given this check whether the conversation list contains more than 1 conversation because the Transfer/Finish option
+            // We have to given this check whether the conversation list contains more than 1 conversation because the Transfer/Finish option
             // will be displayed when there are more than 2 conversations. After transferring if even the call is completed for one person in transferee list 
             // and still exists, then Transfer /Finish option should be enabled
             if (conversations.Count > 1)
