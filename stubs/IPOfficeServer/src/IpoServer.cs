@@ -1,4 +1,4 @@
-// Stand-in for the IP Office server that 004_DesktopIntegrationAdapter (TalriLix.cs,
+// Stand-in for the IP Office server that DesktopIntegrationAdapter (TalriLix.cs,
 // WebSocketService.cs) logs in to and drives: HTTP under /inyama/service with the ClientSessionId
 // header and XML bodies, and the event channel, a WebSocket at the login's subscriptionUrl that
 // carries one XML document per message. It serves what the adapter sends: login (user and

@@ -1,4 +1,4 @@
-// Stand-in for the OneX engine (onexcengine.exe), the softphone engine that 005_OneXSparkXMLProvider
+// Stand-in for the OneX engine (onexcengine.exe), the softphone engine that OneXSparkXMLProvider
 // starts and drives over SparkXML, and for the call server behind it. It listens on 127.0.0.1,
 // takes NUL-terminated XML requests (root element = message name, one child element per field)
 // and answers them as the provider's SparkXMLEventHandler expects: the handshake (register,

@@ -1,4 +1,4 @@
-// Stand-in for the CS1K REST call-control service that 006_RestProvider drives the user's desk
+// Stand-in for the CS1K REST call-control service that RestProvider drives the user's desk
 // phone through (XML over HTTP, call events by long polling). It serves only what RestProvider.cs
 // and RestAdapter.cs send and parse: the line query, the long-polled connection list with its
 // ETag, the parties of a session, make call, answer / hold / retrieve / disconnect / redirect /
