@@ -130,25 +130,23 @@ namespace Framework
             // Set before the cipher setters run, because those setters check these flags.
             isEncryptionSelected = true;
             isSRTPEnabled = true;
-            string[] array = SRTPparam.Split(new char[] { ',' });
-            bool flag = false;
-            bool flag2 = false;
-            int num;
-            for (num = 0; num < array.GetLength(0) && (!flag || !flag2); num++)
+            string[] entries = SRTPparam.Split(new char[] { ',' });
+            bool cipherOneSet = false;
+            bool cipherTwoSet = false;
+            for (int index = 0; index < entries.Length && (!cipherOneSet || !cipherTwoSet); index++)
             {
                 int cipher = 0;
-                bool flag3 = int.TryParse(array[num], out cipher);
-                if (flag3)
+                if (int.TryParse(entries[index], out cipher))
                 {
-                    if (!flag)
+                    if (!cipherOneSet)
                     {
                         ActiveCipherOne = cipher;
-                        flag = true;
+                        cipherOneSet = true;
                     }
-                    else if (!flag2)
+                    else if (!cipherTwoSet)
                     {
                         ActiveCipherTwo = cipher;
-                        flag2 = true;
+                        cipherTwoSet = true;
                     }
                 }
             }

@@ -136,11 +136,11 @@ namespace Framework
             string text = progressMsg;
             if (progressMsg.Length > 42 && progressMsg.IndexOf('\n') == -1)
             {
-                char[] array = text.ToCharArray();
+                char[] characters = text.ToCharArray();
                 // Scanning starts at 28 so the first line keeps at least 29 characters.
-                for (int i = 28; i < array.Length; i++)
+                for (int i = 28; i < characters.Length; i++)
                 {
-                    if (' ' == array[i])
+                    if (' ' == characters[i])
                     {
                         // The newline goes after the space, so the space stays at the end of the
                         // first line.

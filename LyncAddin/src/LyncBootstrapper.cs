@@ -38,7 +38,7 @@ namespace LyncAddin
         PopupManager popupManager = null;
         IImageStore myImageStore = null;
 
-        private bool flag;
+        private bool disableInProgress;
         private bool isReStart = false;
         private bool applicationNeedStop = false;
         private bool oneXEnginNeedStop = false;
@@ -449,10 +449,10 @@ namespace LyncAddin
         /// </summary>
         public bool Disable()
         {
-            if (!flag)
+            if (!disableInProgress)
             {
                 Logger.UpdateLogFile("start disable controller");
-                flag = true;
+                disableInProgress = true;
                 // The managers are disabled roughly in reverse dependency order, starting with
                 // active calls. The shutdown subscription is removed last.
                 try
@@ -501,7 +501,7 @@ namespace LyncAddin
 
                 // The flag is cleared so a later Disable, for example after a restart, can run
                 // again.
-                flag = false;
+                disableInProgress = false;
                 return true;
             }
             return false;
