@@ -785,11 +785,10 @@ namespace RestProvider
 
             if (isServerHttps)
             {
-                // The same delegate is added to this process-wide callback on every request, so
-                // the invocation list keeps growing; only the last delegate's result decides the
-                // outcome.
-                ServicePointManager.ServerCertificateValidationCallback = ServicePointManager.ServerCertificateValidationCallback
-                                                                    + RestProvider.ValidateRemoteCertificate;
+                // The delegate is removed before it is added again, so this process-wide callback
+                // holds it once; being last, its result decides the outcome.
+                ServicePointManager.ServerCertificateValidationCallback -= RestProvider.ValidateRemoteCertificate;
+                ServicePointManager.ServerCertificateValidationCallback += RestProvider.ValidateRemoteCertificate;
             }
             return (HttpWebResponse)httpWebRequest.GetResponse();
         }
@@ -844,8 +843,8 @@ namespace RestProvider
             longPollingRequest = ForceNoCachingIfConfigured(longPollingRequest);
             Logger.Debug("QueryConnection request: " + connectionUri + " at " + etag);
 
-            ServicePointManager.ServerCertificateValidationCallback = ServicePointManager.ServerCertificateValidationCallback
-                                                                + RestProvider.ValidateRemoteCertificate;
+            ServicePointManager.ServerCertificateValidationCallback -= RestProvider.ValidateRemoteCertificate;
+            ServicePointManager.ServerCertificateValidationCallback += RestProvider.ValidateRemoteCertificate;
 
             longPollingRequest.Credentials = CredentialCache.DefaultCredentials;
             longPollingRequest.PreAuthenticate = true;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using Framework;
 using Microsoft.Win32;
@@ -85,6 +86,9 @@ namespace LyncAddin.Tests
             server.AddLine("+15550000");
             WaitFor(() => provider.ProviderInService);
             conversations.Verify(m => m.HandleServiceProviderRestore());
+
+            // Every poll sets the process-wide certificate callback; it holds the provider's check once.
+            Assert.Single(ServicePointManager.ServerCertificateValidationCallback.GetInvocationList());
         }
 
         [Fact]
