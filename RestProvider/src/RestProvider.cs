@@ -1224,6 +1224,7 @@ namespace RestProvider
 
                 // either the state changes in 5 seconds or the timeout is exceeded, in either state it will attempt the end call
                 while ((DateTime.Now - stateChangeTimeoutStart).TotalSeconds <= 5
+                    && myLatestActiveConnectionData.ContainsKey(sessionid)
                     && (myLatestActiveConnectionData[sessionid] == "held"))
                 {
                     Logger.Debug("Waiting for conversation to be unheld before sending End Call request");
